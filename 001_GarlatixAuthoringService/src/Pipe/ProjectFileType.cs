@@ -1,0 +1,14 @@
+namespace Garlatix.AuthoringService.Pipe
+{
+
+    public enum ProjectFileType :
+        byte
+    {
+        Sources,
+        Programs,
+        Schedules,
+        Devices,
+        Selectors,
+    }
+
+}

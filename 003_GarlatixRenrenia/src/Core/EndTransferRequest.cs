@@ -1,0 +1,53 @@
+using System;
+
+namespace Garlatix.Renrenia.Core
+{
+    internal class EndTransferRequest : SxftcGetRequest
+    {
+        #region Public Methods and Operators
+
+        #region Properties
+
+        public override SxftcCommand Command
+        {
+            get { return SxftcCommand.EndTransfer; }
+        }
+
+
+        /// <summary>
+        /// Ending a transfer needs the device password, so this stays true and the constructor
+        /// requires one.
+        /// </summary>
+        public override bool DoAuthentication
+        {
+            get { return true; }
+        }
+
+        #endregion
+        #region Constructors and Destructors
+
+        public EndTransferRequest(String ipAddress, String password)
+            : base(ipAddress, password)
+        {}
+
+        #endregion
+
+        #endregion
+
+        #region Methods
+
+        #region Protected Methods
+
+        /// <summary>
+        /// Null means this command adds no URL parameters.
+        /// </summary>
+        protected override String GetUrlParameter()
+        {
+            return null;
+        }
+
+        #endregion
+
+        #endregion
+    }
+}
