@@ -22,7 +22,8 @@ namespace Garlatix.AuthoringService.Event
             _client.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
             _client.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, 2);
             _client.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastLoopback, true);
-            _client.Client.IOControl(SIO_UDP_CONNRESET, new byte[4], null);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                _client.Client.IOControl(SIO_UDP_CONNRESET, new byte[4], null);
 
             _endPoint = new IPEndPoint(IPAddress.Parse("239.99.20.19"), ServiceCore.EventPortNumber);
         }

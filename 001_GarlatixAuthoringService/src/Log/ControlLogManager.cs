@@ -200,11 +200,14 @@ namespace Garlatix.AuthoringService.Log
 
                 var map = MemoryMappedFile.CreateNew(name, size);
 
-                var sec = new MemoryMappedFileSecurity();
-                sec.AddAccessRule(new AccessRule<MemoryMappedFileRights>("everyone",
-                    MemoryMappedFileRights.FullControl, AccessControlType.Allow));
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                {
+                    var sec = new MemoryMappedFileSecurity();
+                    sec.AddAccessRule(new AccessRule<MemoryMappedFileRights>("everyone",
+                        MemoryMappedFileRights.FullControl, AccessControlType.Allow));
 
-                map.SetAccessControl(sec);
+                    map.SetAccessControl(sec);
+                }
 
                 using (var stream = map.CreateViewStream())
                 {

@@ -31,12 +31,17 @@ namespace Garlatix.AuthoringService.Pipe
 
         private void Connect()
         {
-            var security = new PipeSecurity();
-            using (var identity = WindowsIdentity.GetCurrent())
+            // Pipe ACLs exist only on Windows; elsewhere the pipe is created without one.
+            PipeSecurity security = null;
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
-                security.AddAccessRule(new PipeAccessRule(identity.User, PipeAccessRights.FullControl, AccessControlType.Allow));
+                security = new PipeSecurity();
+                using (var identity = WindowsIdentity.GetCurrent())
+                {
+                    security.AddAccessRule(new PipeAccessRule(identity.User, PipeAccessRights.FullControl, AccessControlType.Allow));
+                }
+                security.AddAccessRule(new PipeAccessRule("Everyone", PipeAccessRights.ReadWrite, AccessControlType.Allow));
             }
-            security.AddAccessRule(new PipeAccessRule("Everyone", PipeAccessRights.ReadWrite, AccessControlType.Allow));
 
             _pipe = new NamedPipeServerStream(_name, PipeDirection.InOut, 10, PipeTransmissionMode.Byte,PipeOptions.None, 65536, 65536, security);
             _isCancellationRequested = false;
@@ -50,9 +55,17 @@ namespace Garlatix.AuthoringService.Pipe
             _pipe?.Dispose();
             _pipe = null;
 
-            using (var client = new NamedPipeClientStream(_name))
+            // Wakes a thread still waiting for a client; with the pipe already closed the connect
+            // times out, which must not stop the teardown.
+            try
             {
-                client.Connect(100);
+                using (var client = new NamedPipeClientStream(_name))
+                {
+                    client.Connect(100);
+                }
+            }
+            catch (Exception)
+            {
             }
 
             while (_isRunning)

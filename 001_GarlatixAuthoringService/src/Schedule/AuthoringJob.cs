@@ -29,6 +29,7 @@ namespace Garlatix.AuthoringService.Schedule
         NoSpace,
         TimerFired,
         Cancel,
+        Skip,
     }
 
     public enum JobStatus

@@ -55,15 +55,15 @@ namespace Garlatix.AuthoringService.Schedule
 
             switch (result.ResultCode)
             {
-                case SxftcResultCode.Success:
+                case SxftcResultCode.OK:
                     return JobStatus.Completed;
-                case SxftcResultCode.BusyToUpdate:
+                case SxftcResultCode.ContentIsLocked:
                     return JobStatus.DeviceLocked;
                 case SxftcResultCode.FileNotFound:
                     return JobStatus.FileNotFound;
-                case SxftcResultCode.FileAlreadyExistSameFile:
+                case SxftcResultCode.FileIsExist:
                     return JobStatus.FileExist;
-                case SxftcResultCode.FailWithError:
+                case SxftcResultCode.InternalError:
                 default:
                     return JobStatus.InternalError;
             }

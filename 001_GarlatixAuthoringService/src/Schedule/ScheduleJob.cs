@@ -128,13 +128,13 @@ namespace Garlatix.AuthoringService.Schedule
             indexXml = null;
             var path = Path.Combine(ServiceCore.ProgramDataPath, "_files.xml");
             var getResult = _service.GetFileAsync(device.IpAddress, password, "_files.xml", path).Result;
-            if (getResult.ResultCode != SxftcResultCode.NoError
-                && getResult.ResultCode != SxftcResultCode.CommandError)
+            if (getResult.ResultCode != SxftcResultCode.OK
+                && getResult.ResultCode != SxftcResultCode.FileNotFound)
             {
                 return PostExecuteWithError(device, getResult, "Cannot GetFile IndexFile");
             }
 
-            if (getResult.ResultCode == SxftcResultCode.NoError)
+            if (getResult.ResultCode == SxftcResultCode.OK)
             {
                 indexXml = XmlHelper.Deserialize<FileIndexXml>(path);
             }
@@ -160,12 +160,12 @@ namespace Garlatix.AuthoringService.Schedule
             }
 
             var result = _service.DeleteFileAsync(device.IpAddress, password, "_files.xml").ContinueWith(task =>
-                (task.Result.ResultCode != SxftcResultCode.NoError
-                 && task.Result.ResultCode != SxftcResultCode.CommandError)
+                (task.Result.ResultCode != SxftcResultCode.OK
+                 && task.Result.ResultCode != SxftcResultCode.FileNotFound)
                     ? (SxftcResult) task.Result
                     : _service.SendFileAsync(device.IpAddress, password, indexPath, "_files.xml").Result).Result;
 
-            if (result.ResultCode != SxftcResultCode.NoError)
+            if (result.ResultCode != SxftcResultCode.OK)
             {
                 return PostExecuteWithError(device, result, "Cannot sent Index file");
             }
@@ -187,8 +187,8 @@ namespace Garlatix.AuthoringService.Schedule
             {
                 var deleteResult =
                     _service.DeleteFileAsync(device.IpAddress, password, file.DestPath, file.IsDirectory).Result;
-                if (deleteResult.ResultCode != SxftcResultCode.NoError
-                    && deleteResult.ResultCode != SxftcResultCode.CommandError)
+                if (deleteResult.ResultCode != SxftcResultCode.OK
+                    && deleteResult.ResultCode != SxftcResultCode.FileNotFound)
                 {
                     return PostExecuteWithError(device, deleteResult, "Cannot DeleteFile : " + file.DestPath);
                 }
@@ -209,7 +209,7 @@ namespace Garlatix.AuthoringService.Schedule
         {
             fileList = null;
             var sxftcGetFileListResult = _service.GetFileListAsync(deviceInfo.IpAddress, password).Result;
-            if (sxftcGetFileListResult.ResultCode != SxftcResultCode.NoError)
+            if (sxftcGetFileListResult.ResultCode != SxftcResultCode.OK)
             {
                 return PostExecuteWithError(deviceInfo, sxftcGetFileListResult,
                     "Cannot GetFileList for " + deviceInfo.IpAddress);
@@ -244,15 +244,15 @@ namespace Garlatix.AuthoringService.Schedule
             if (delete)
             {
                 var deleteResult = _service.DeleteFileAsync(device.IpAddress, password, file.DestPath).Result;
-                if (deleteResult.ResultCode != SxftcResultCode.NoError
-                    && deleteResult.ResultCode != SxftcResultCode.CommandError)
+                if (deleteResult.ResultCode != SxftcResultCode.OK
+                    && deleteResult.ResultCode != SxftcResultCode.FileNotFound)
                 {
                     return PostExecuteWithError(device, deleteResult, "Cannot delete " + file.DestPath);
                 }
             }
 
             var sendResult = _service.SendFileAsync(device.IpAddress, password, sendPath, file.DestPath, func).Result;
-            if (sendResult.ResultCode != SxftcResultCode.NoError)
+            if (sendResult.ResultCode != SxftcResultCode.OK)
             {
                 return PostExecuteWithError(device, sendResult, "Cannot send to " + file.DestPath);
             }
@@ -305,7 +305,7 @@ namespace Garlatix.AuthoringService.Schedule
             var password = StringObfuscationHelper.Decrypt(device.Password) ?? "";
             var sendResult = _service.StartTransferAsync(device.IpAddress, password).ContinueWith(startTask =>
             {
-                if (startTask.Result.ResultCode != SxftcResultCode.NoError)
+                if (startTask.Result.ResultCode != SxftcResultCode.OK)
                 {
                     return PostExecuteWithError(device, startTask.Result, "Cannot Start");
                 }
@@ -403,7 +403,7 @@ namespace Garlatix.AuthoringService.Schedule
                 var endResult = _service.EndTransferAsync(device.IpAddress, password).Result;
                 // An end failure is reported only if everything before it succeeded, so it does
                 // not hide an earlier error.
-                if (endResult.ResultCode != SxftcResultCode.NoError && sendTask.Result == JobResult.Success)
+                if (endResult.ResultCode != SxftcResultCode.OK && sendTask.Result == JobResult.Success)
                 {
                     return PostExecuteWithError(device, endResult, "Cannot End");
                 }

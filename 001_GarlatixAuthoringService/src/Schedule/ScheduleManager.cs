@@ -1,7 +1,7 @@
 namespace Garlatix.AuthoringService.Schedule
 {
     using Log;
-    using Sxftc;
+    using Garlatix.Renrenia;
     using System;
     using System.Collections.Generic;
     using System.Configuration;
@@ -457,7 +457,7 @@ namespace Garlatix.AuthoringService.Schedule
                 UpdateDeviceStatusMap(device, job.ReservedTime.Value, JobResult.Cancel, null);
                 // A progress of -1 means no progress value; the same is used for preparing and
                 // reserved states.
-                OnDeviceProgressChange(device, job.Type, -1, JobStatus.None);
+                OnDeviceProgressChange(device, job.Type, -1, JobStatus.Nothing);
             });
 
             SaveJobResult(job, JobResult.Cancel);

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using Garlatix.AuthoringService.Log;
 using Garlatix.Renrenia;
-using Garlatix.Renrenia.ParameterBuilder;
+using static Garlatix.Renrenia.ParameterBuilder;
 using System.Linq;
-using Garlatix.AuthoringService.Schedule.File;
 
 namespace Garlatix.AuthoringService.Schedule
 {
@@ -43,7 +42,7 @@ namespace Garlatix.AuthoringService.Schedule
             fileList = null;
             var getFileListResult = _service.GetFileListAsync(deviceInfo.IpAddress, password,
                 new GetFiLeList() {SubDirectory = true}).Result;
-            if (getFileListResult.ResultCode != SxftcResultCode.Complete)
+            if (getFileListResult.ResultCode != SxftcResultCode.OK)
             {
                 return PostExecuteWithError(deviceInfo, getFileListResult, "Cannot GetFileList for " + deviceInfo.IpAddress);
             }
@@ -59,14 +58,14 @@ namespace Garlatix.AuthoringService.Schedule
             const string fileName = "_files.xml";
             var path = Path.Combine(ServiceCore.ProgramDataPath, fileName);
             var getFileResult = _service.GetFileAsync(deviceInfo.IpAddress, password, fileName, path).Result;
-            if (getFileResult.ResultCode != SxftcResultCode.Complete
-                  && getFileResult.ResultCode != SxftcResultCode.FileOrDirectoryNotFound)
+            if (getFileResult.ResultCode != SxftcResultCode.OK
+                  && getFileResult.ResultCode != SxftcResultCode.FileNotFound)
             {
                 return PostExecuteWithError(deviceInfo, getFileResult, "Cannot GetFile for " + deviceInfo.IpAddress + " : " + fileName);
             }
 
             FileIndexXml fileIndex = null;
-            if(getFileResult.ResultCode == SxftcResultCode.Complete)
+            if(getFileResult.ResultCode == SxftcResultCode.OK)
                fileIndex = XmlHelper.Deserialize<FileIndexXml>(path);
             if(fileIndex != null)
                existFileMap = fileIndex.FileList.ToDictionary(file => file.Path);
@@ -79,7 +78,7 @@ namespace Garlatix.AuthoringService.Schedule
             useableSize = 0;
             totalSize = 0;
             var getStatusResult = _service.GetStatusAsync(deviceInfo.IpAddress).Result;
-            if (getStatusResult.ResultCode != SxftcResultCode.Complete)
+            if (getStatusResult.ResultCode != SxftcResultCode.OK)
             {
                 return PostExecuteWithError(deviceInfo, getStatusResult, "Cannot GetStatus for " + deviceInfo.IpAddress);
             }
@@ -173,7 +172,7 @@ namespace Garlatix.AuthoringService.Schedule
                 $"Complete CheckVolume for {deviceInfo.IpAddress} : {newSize} {updateSize} {useableSize} {totalSize}");
             StatusChanged?.Invoke(this,
                 new CheckVolumeEventArg(deviceInfo.EthernetAddress, newSize, updateSize, useableSize, totalSize,
-                    newSize >= useableSize + updateSize ? JobStatus.DeviceStorageOutOfRange : JobStatus.Wait));
+                    newSize >= useableSize + updateSize ? JobStatus.NoSpace : JobStatus.Completed));
             return JobResult.Success;
         }
 

@@ -5,17 +5,17 @@ namespace Garlatix.Renrenia.Core
     /// <summary>
     /// 削除コマンド実行を表現するクラス
     /// </summary>
-    internal class DeleteFileRequest : RenreniaGetRequest
+    internal class DeleteFileRequest : SxftcGetRequest
     {
         private readonly string _filePath;
 
         private readonly bool _forceRemove;
 
-        public override RenreniaCommand Command
+        public override SxftcCommand Command
         {
             get
             {
-                return RenreniaCommand.DeleteFile;
+                return SxftcCommand.DeleteFile;
             }
         }
 

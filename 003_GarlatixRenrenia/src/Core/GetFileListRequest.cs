@@ -7,18 +7,18 @@ namespace Garlatix.Renrenia.Core
     /// <summary>
     /// ファイルリスト取得コマンド実行を表現するクラス
     /// </summary>
-    internal class GetFileListRequest : RenreniaGetRequest
+    internal class GetFileListRequest : SxftcGetRequest
     {
         const string PARAM_TRUE = "True";
         const string PARAM_FALSE = "False";
 
         private readonly string _urlParameter;
 
-        public override RenreniaCommand Command
+        public override SxftcCommand Command
         {
             get
             {
-                return RenreniaCommand.GetFileList;
+                return SxftcCommand.GetFileList;
             }
         }
 

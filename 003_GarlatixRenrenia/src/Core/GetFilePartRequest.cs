@@ -5,7 +5,7 @@ namespace Garlatix.Renrenia.Core
     /// <summary>
     /// 一部データ取得を表現するコマンド実行を表現するクラス
     /// </summary>
-    internal class GetFilePartRequest : RenreniaGetRequest
+    internal class GetFilePartRequest : SxftcGetRequest
     {
         private readonly string _filePath;
 
@@ -13,11 +13,11 @@ namespace Garlatix.Renrenia.Core
 
         private readonly long _endPosition;
 
-        public override RenreniaCommand Command
+        public override SxftcCommand Command
         {
             get
             {
-                return RenreniaCommand.GetFile;
+                return SxftcCommand.GetFile;
             }
         }
 

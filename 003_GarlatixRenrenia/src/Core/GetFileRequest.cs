@@ -10,7 +10,7 @@ namespace Garlatix.Renrenia.Core
     /// <summary>
     /// ファイル取得コマンド実行を表現するクラス
     /// </summary>
-    internal class GetFileRequest : RenreniaMultiRequest, IDisposable
+    internal class GetFileRequest : SxftcMultiRequest, IDisposable
     {
         /// <summary>
         /// 通信間隔の目安となる時間(ms)
@@ -64,11 +64,11 @@ namespace Garlatix.Renrenia.Core
             }
             catch (FileNotFoundException)
             {
-                throw new RenreniaException(RenreniaResultCode.FileNotFound);
+                throw new SxftcException(SxftcResultCode.FileNotFound);
             }
             catch
             {
-                throw new RenreniaException(RenreniaResultCode.InternalError);
+                throw new SxftcException(SxftcResultCode.InternalError);
             }
         }
 
@@ -77,7 +77,7 @@ namespace Garlatix.Renrenia.Core
         /// </summary>
         /// <param name="response"></param>
         /// <returns>次の取得サイズ(0以下の場合は取得終了)</returns>
-        private long AnalyzeResponse(RenreniaResponse response, out long totalSize)
+        private long AnalyzeResponse(SxftcResponse response, out long totalSize)
         {
             // Downloads a file block by block, with the block size adjusted to how long the
             // previous block took.
@@ -93,7 +93,7 @@ namespace Garlatix.Renrenia.Core
             var index = ArrayExtension.FindArray(bodyArray, splitter);
             if (index < 0)
             {
-                throw new RenreniaException(RenreniaResultCode.DataBodyError);
+                throw new SxftcException(SxftcResultCode.DataBodyError);
             }
 
             var header = Encoding.ASCII.GetString(ArrayExtension.SubArray(bodyArray, 0, index).ToArray());
@@ -102,7 +102,7 @@ namespace Garlatix.Renrenia.Core
             if (parameters == null || parameters.Length < 3)
             {
                 DebugLog.Output(LogLevel.Error, "[GetFile] Invalid Parameters (Separators {0})", parameters?.Length);
-                throw new RenreniaException(RenreniaResultCode.DataBodyError);
+                throw new SxftcException(SxftcResultCode.DataBodyError);
             }
             DebugLog.Output("[GetFile] Body : " + header);
 
@@ -135,7 +135,7 @@ namespace Garlatix.Renrenia.Core
             catch (Exception ex)
             {
                 DebugLog.Output(LogLevel.Error, ex.Message + " : " + ex.StackTrace);
-                throw new RenreniaException(RenreniaResultCode.InternalError);
+                throw new SxftcException(SxftcResultCode.InternalError);
             }
         }
 
@@ -161,7 +161,7 @@ namespace Garlatix.Renrenia.Core
             return blockSize;
         }
 
-        public override RenreniaRequest NextRequest(RenreniaResponse lastResponse)
+        public override SxftcRequest NextRequest(SxftcResponse lastResponse)
         {
             _observer?.Stop();
             DebugLog.Output("[GetFile] Call NextRequest : {0}", lastResponse?.ResultCode);

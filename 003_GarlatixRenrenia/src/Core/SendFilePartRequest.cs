@@ -3,7 +3,7 @@ namespace Garlatix.Renrenia.Core
     /// <summary>
     /// ファイル書き込みコマンド実行を表現するクラス
     /// </summary>
-    internal class SendFilePartRequest : RenreniaPostRequest
+    internal class SendFilePartRequest : SxftcPostRequest
     {
         /// <summary>
         /// A null body means a zero-length POST.
@@ -12,11 +12,11 @@ namespace Garlatix.Renrenia.Core
 
         private string _urlParameter;
 
-        public override RenreniaCommand Command
+        public override SxftcCommand Command
         {
             get
             {
-                return RenreniaCommand.SendFile;
+                return SxftcCommand.SendFile;
             }
         }
 

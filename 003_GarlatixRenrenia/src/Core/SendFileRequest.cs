@@ -8,7 +8,7 @@ namespace Garlatix.Renrenia.Core
     /// <summary>
     /// 書込コマンド実行を表現するクラス
     /// </summary>
-    internal class SendFileRequest : RenreniaMultiRequest, IDisposable
+    internal class SendFileRequest : SxftcMultiRequest, IDisposable
     {
         /// <summary>
         /// 通信間隔の目安となる時間(ms)
@@ -82,12 +82,12 @@ namespace Garlatix.Renrenia.Core
             catch (FileNotFoundException)
             {
                 DebugLog.Output(LogLevel.Error, _path + " Not Found.");
-                throw new RenreniaException(RenreniaResultCode.FileNotFound);
+                throw new SxftcException(SxftcResultCode.FileNotFound);
             }
             catch (Exception ex)
             {
                 DebugLog.Output(LogLevel.Error, "PrepareRequest Error : " + ex.Message);
-                throw new RenreniaException(RenreniaResultCode.InternalError);
+                throw new SxftcException(SxftcResultCode.InternalError);
             }
         }
 
@@ -148,13 +148,13 @@ namespace Garlatix.Renrenia.Core
                 catch (Exception ex)
                 {
                     DebugLog.Output(LogLevel.Error, $"CreateRequest Error: {ex.Message} : {_totalLength} / {_proceedLength} / {totalLength}");
-                    throw new RenreniaException(RenreniaResultCode.DataBodyMissing);
+                    throw new SxftcException(SxftcResultCode.DataBodyMissing);
                 }
             }
             return new SendFilePartRequest(IpAddress, Password, GetUrlParameter(totalLength), data);
         }
 
-        public override RenreniaRequest NextRequest(RenreniaResponse lastResponse)
+        public override SxftcRequest NextRequest(SxftcResponse lastResponse)
         {
             _observer?.Stop();
             if (lastResponse == null)

@@ -5,15 +5,15 @@ namespace Garlatix.Renrenia.Core
     /// <summary>
     /// Sxeye時間変更コマンド実行を表現するクラス
     /// </summary>
-    internal class SetSysTimeRequest : RenreniaPostRequest
+    internal class SetSysTimeRequest : SxftcPostRequest
     {
         private readonly string _urlParameter;
 
-        public override RenreniaCommand Command
+        public override SxftcCommand Command
         {
             get
             {
-                return RenreniaCommand.SetSysTime;
+                return SxftcCommand.SetSysTime;
             }
         }
 

@@ -27,7 +27,8 @@ namespace Garlatix.Renrenia.Snmp
             const uint IOC_IN = 0x80000000;
             const uint IOC_VENDOR = 0x18000000;
             const uint SIO_UDP_CONNRESET = IOC_IN | IOC_VENDOR | 12;
-            _client.Client.IOControl(
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                _client.Client.IOControl(
                 unchecked((int)SIO_UDP_CONNRESET),
                 new byte[] { Convert.ToByte(false) },
                 null
@@ -154,7 +155,7 @@ namespace Garlatix.Renrenia.Snmp
 
         /// <summary>
         /// Returns false for a null or empty OID list without sending anything; the community name
-        /// comes from RenreniaConfiguration.
+        /// comes from SxftcConfiguration.
         /// </summary>
         public bool GetNext(string ipAddress, IEnumerable<string> oidList)
         {
@@ -164,7 +165,7 @@ namespace Garlatix.Renrenia.Snmp
                 return false;
             }
 
-            var message = GetMessage.CreateGetNext(RenreniaConfiguration.SnmpCommunityName);
+            var message = GetMessage.CreateGetNext(SxftcConfiguration.SnmpCommunityName);
             foreach (var oid in oidList)
             {
                 message.AddRequestOid(oid);
@@ -180,7 +181,7 @@ namespace Garlatix.Renrenia.Snmp
                 DebugLog.Output("No OID List");
                 return false;
             }
-            var message = GetMessage.CreateGetRequest(RenreniaConfiguration.SnmpCommunityName);
+            var message = GetMessage.CreateGetRequest(SxftcConfiguration.SnmpCommunityName);
             foreach (var oid in oidList)
             {
                 message.AddRequestOid(oid);

@@ -38,6 +38,14 @@ namespace Garlatix
             return result;
         }
 
+        /// <summary>
+        /// The broadcast addresses of <see cref="GetBroadcastAddresses"/> in dotted form.
+        /// </summary>
+        public static List<string> GetBroadcastAddressList()
+        {
+            return GetBroadcastAddresses().Select(v => new IPAddress(v).ToString()).ToList();
+        }
+
         private static uint GetLimitedBroadcastAddress(string ipAddress, string subnetMask)
         {
             var broadcastIp = new byte[4];
