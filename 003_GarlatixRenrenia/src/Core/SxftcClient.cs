@@ -47,7 +47,7 @@ namespace Garlatix.Renrenia.Core
         return new SxftcResponse
         {
           StatusCode = response.StatusCode,
-          ResultCode = SxftcResultCode.OK
+          ResultCode = SxftcResultCode.InternalError
         };
       }
 
