@@ -37,6 +37,9 @@ namespace Garlatix.Tests
 
         public string Storage(string ip) => Path.Combine(_root, ip);
 
+        /// <summary>A path on this side for a file sent or fetched; removed with the storage folders.</summary>
+        public string Local(string name) => Path.Combine(Directory.CreateDirectory(Path.Combine(_root, "local")).FullName, name);
+
         public void Dispose()
         {
             _process.Kill();

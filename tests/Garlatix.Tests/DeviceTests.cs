@@ -85,7 +85,7 @@ namespace Garlatix.Tests
         public void SendFileSendsAFileInGrowingBlocksAndReportsEachOne()
         {
             var data = RandomBytes(3 << 20);
-            var source = Path.GetTempFileName();
+            var source = _device.Local("source.bin");
             File.WriteAllBytes(source, data);
             var progress = new List<Tuple<long, long>>();
 
@@ -103,7 +103,7 @@ namespace Garlatix.Tests
             // The device sends at most 1 MiB a reply, so this takes three ranges.
             var data = RandomBytes(5 << 19);
             File.WriteAllBytes(OnDevice("media/fetched.bin"), data);
-            var store = Path.GetTempFileName();
+            var store = _device.Local("fetched.bin");
 
             var result = _service.GetFileAsync(Ip, Password, "media/fetched.bin", store).Result;
 
@@ -169,7 +169,7 @@ namespace Garlatix.Tests
         [Fact]
         public void AWrongPasswordFailsTheStepAsAnAuthenticationFailure()
         {
-            var source = Path.GetTempFileName();
+            var source = _device.Local("source.bin");
             File.WriteAllBytes(source, new byte[10]);
 
             var list = _service.GetFileListAsync(Ip, "wrong").Result;
@@ -187,7 +187,7 @@ namespace Garlatix.Tests
         [Fact]
         public void AMissingFileIsReportedAsFileNotFound()
         {
-            var store = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var store = _device.Local("missing.bin");
 
             Assert.Equal(SxftcResultCode.FileNotFound, _service.GetFileAsync(Ip, Password, "missing.bin", store).Result.ResultCode);
             Assert.False(File.Exists(store));
