@@ -29,7 +29,7 @@ namespace AuthoringTool
     public string Header
     {
       get => _header;
-      set => _header = string.Format(Resources.Label_ScheduleOverride, value);
+      set => _header = string.Format(Properties.Resources.Label_ScheduleOverride, value);
     }
 
     /// <summary>/// デバイスのリスト /// </summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
-using Jalvovo.Wpf.GeneralBase;
 
 namespace AuthoringTool
 {

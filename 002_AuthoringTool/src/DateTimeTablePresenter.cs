@@ -1,4 +1,3 @@
-using Garlatix.Renrenia.ContentManager.DataObject;
 using System;
 using System.Linq;
 using System.Windows;

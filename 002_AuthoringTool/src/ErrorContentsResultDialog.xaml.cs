@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Garlatix;
-using Garlatix.Sxfasp;
-using SignControl.Util;
 using Microsoft.VisualBasic.FileIO;
 
 namespace AuthoringTool

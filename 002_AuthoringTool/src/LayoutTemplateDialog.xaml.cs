@@ -246,7 +246,7 @@ namespace AuthoringTool
 			if (GetSelectedResolution() == ResolutionKey.None)
 			{
 				var dialog = new ProgramWarningMessageBox(MessageBoxWithCheck.ButtonMode.OK);
-				dialog.ShowDialog(this, Resources.Msg_Template_ConfirmResolution);
+				dialog.ShowDialog(this, Properties.Resources.Msg_Template_ConfirmResolution);
 			}
 
 			SetGridImage();

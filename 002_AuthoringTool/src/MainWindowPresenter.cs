@@ -1,4 +1,3 @@
-using AuthoringTool.Extension;
 using AuthoringTool.Properties;
 using System;
 using System.Collections.Generic;

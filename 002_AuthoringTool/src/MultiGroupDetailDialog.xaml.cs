@@ -20,8 +20,8 @@ namespace AuthoringTool
       {
         GroupNameText.Text = value.Name;
 
-        RowText.Content = string.Format(Resources.Format_MonitorNum, value.Rows);
-        ColumnText.Content = string.Format(Resources.Format_MonitorNum, value.Columns);
+        RowText.Content = string.Format(Properties.Resources.Format_MonitorNum, value.Rows);
+        ColumnText.Content = string.Format(Properties.Resources.Format_MonitorNum, value.Columns);
         // Resolution and Direction must exist in the Define tables, or the lookup throws.
         ResolutionText.Content = Define.ResolutionList[value.Resolution].Text;
         DirectionText.Content = Define.DirectionTextDic[value.Direction];

@@ -1,4 +1,3 @@
-using Garlatix.Licensing.CypherImpl;
 using Utilities = Garlatix.Utilities;
 using Garlatix;
 using System;

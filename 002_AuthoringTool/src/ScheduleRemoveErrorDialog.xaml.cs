@@ -41,7 +41,7 @@ namespace AuthoringTool
 
         private void SetSingle( string name, IEnumerable<Device> devices )
         {
-            Header = string.Format( Resources.Label_SingleScheduleDeleteFail, name );
+            Header = string.Format( Properties.Resources.Label_SingleScheduleDeleteFail, name );
             Devices = devices;
             DeviceList.Visibility = Visibility.Visible;
             // Both lists sit in the same grid row, so only the one made visible is shown.
@@ -50,7 +50,7 @@ namespace AuthoringTool
 
         private void SetMulti( string name, IEnumerable<MultiDisplayGroup> groups )
         {
-            Header = string.Format( Resources.Label_MultiScheduleDeleteFail, name );
+            Header = string.Format( Properties.Resources.Label_MultiScheduleDeleteFail, name );
             Groups = groups;
             DeviceList.Visibility = Visibility.Hidden;
             GroupList.Visibility = Visibility.Visible;

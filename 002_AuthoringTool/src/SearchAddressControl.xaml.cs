@@ -4,8 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Garlatix;
-using Garlatix.Dbx;
-using Garlatix.TabletTool;
 using AuthoringTool.Properties;
 using AuthoringTool.Service;
 using IPAddressTextbox = AuthoringTool.IPAddressTextBox;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Windows;
-using AuthoringTool.Resources;
 
 namespace AuthoringTool
 {

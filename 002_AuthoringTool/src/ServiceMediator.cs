@@ -90,7 +90,7 @@ namespace AuthoringTool
             switch (data)
             {
                 case FoundNodeData nodeData:
-                    NodeFound?.Invoke(this, new DeviceNode(nodeData.ModelName, nodeData.HostName, nodeData.Version, nodeData.EthernetAddress, nodeData.IpAddress));
+                    NodeFound?.Invoke(this, new DeviceNode(nodeData.ModelName, nodeData.HostName, nodeData.Version, nodeData.EthernetAddress, nodeData.IpAddress, null));
                     break;
 
                 case CheckVolumeData checkData:

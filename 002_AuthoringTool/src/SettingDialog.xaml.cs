@@ -3,7 +3,6 @@ using AuthoringTool.Service;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Garlatix.ViewModel;
 
 using IPAddressctl = AuthoringTool.IPAddressTextBox;
 using System.Collections.Generic;

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using Garlatix;
 using System.Threading.Tasks;
 using AuthoringTool.Properties;
-using ServiceMediator;
+using static AuthoringTool.ServiceMediator;
 
 namespace AuthoringTool
 {

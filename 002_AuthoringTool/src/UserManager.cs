@@ -74,8 +74,8 @@ namespace AuthoringTool
         public bool Save()
         {
             byte[] usersData;
-            return !XmlHelper.Serialize(_usersData, out usersData)
-                || _mediator.SaveUserListAsync(usersData).Result == ServiceMediator.PipeResultCode.Success;
+            return XmlHelper.Serialize(_usersData, out usersData)
+                && _mediator.SaveUserListAsync(usersData).Result == ServiceMediator.PipeResultCode.Success;
         }
 
         public User GetUser(string userName)

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
-using Utility;
+using Garlatix;
 using AuthoringTool.ExternalProgram;
 using System.Windows;
 using AuthoringTool.Properties;
@@ -155,7 +155,7 @@ namespace AuthoringTool
         /// <summary>プログレスバーに付随するテキストを変更する。</summary>
         private void SetProgressLabelText()
         {
-            var text = string.Format(Resources.Label_CropProgress, CheckProgress.Value);
+            var text = string.Format(Properties.Resources.Label_CropProgress, CheckProgress.Value);
             ProgressLabel.Content = text;
         }
 

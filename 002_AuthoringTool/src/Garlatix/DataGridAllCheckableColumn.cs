@@ -139,9 +139,9 @@ namespace Garlatix
             // A fresh Uid lets several such columns in one grid find their own header.
             _headerCheckBoxUid = Guid.NewGuid().ToString();
             var fe = new FrameworkElementFactory(typeof(CheckBox));
-            fe.SetValue(UidProperty, _headerCheckBoxUid);
-            fe.SetValue(HorizontalAlignmentProperty, HorizontalAlignment.Center);
-            fe.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
+            fe.SetValue(UIElement.UidProperty, _headerCheckBoxUid);
+            fe.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Center);
+            fe.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
             // Handlers are attached through the template, so every header instance it produces
             // reports to this column.
             fe.AddHandler(ToggleButton.CheckedEvent, new RoutedEventHandler(HeaderCheckedChange));
@@ -152,7 +152,7 @@ namespace Garlatix
             };
 
             var ds = new Style(typeof(DataGridColumnHeader));
-            ds.Setters.Add(new Setter(HorizontalContentAlignmentProperty, HorizontalAlignment.Center));
+            ds.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Center));
             this.HeaderStyle = ds;
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Windows;
+using Expression = System.Linq.Expressions.Expression;
 
 namespace Garlatix
 {

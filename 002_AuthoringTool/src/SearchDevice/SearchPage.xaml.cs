@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Input;
 using AuthoringTool.Properties;
 using AuthoringTool.SearchDevice;
-using AuthoringTool.StringToCode;
-using AuthoringTool.Utility;
 using ThreadingTimer = System.Threading.Timer;
 
 namespace AuthoringTool.SearchDevice

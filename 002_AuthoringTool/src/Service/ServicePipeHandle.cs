@@ -103,9 +103,9 @@ namespace AuthoringTool.Service
 					// For example, a size field of 20 means 16 header bytes, then 20 data bytes,
 					// are read.
 					byte[] data = dataSize > 0 ? new byte[dataSize] : null;
-					if (dataSize > 0)
+					// A reply longer than the pipe's buffer arrives in several reads.
+					for (int offset = 0, read; offset < dataSize && (read = _pipe.Read(data, offset, dataSize - offset)) > 0; offset += read)
 					{
-						_pipe.Read(data, 0, dataSize);
 					}
 					// 受信したデータからレスポンスデータを生成して、返す
 					return ServicePipeResponse.Analyze(header, data);

@@ -79,8 +79,8 @@ namespace AuthoringTool.Service
                     return new BackupProjectResponse(result);
                 case ServicePipeConstants.CommandId.RestoreProject:
                     return new RestoreProjectResponse(result);
-                // UpdateDeviceStatus has a response class but no case here, so its reply comes
-                // back as null.
+                case ServicePipeConstants.CommandId.UpdateDeviceStatus:
+                    return new UpdateDeviceStatusResponse(result, data);
                 default:
                     return null;
             }
