@@ -275,8 +275,8 @@ namespace Garlatix.AuthoringService
                     return;
                 }
 
-                // Request types not listed get no response at all; exceptions are logged and also
-                // leave the client without a response.
+                // Request types not listed get no response at all; an exception is logged and
+                // answered Failed.
                 switch (v)
                 {
                     case WriteLogRequest rq:
@@ -441,6 +441,7 @@ namespace Garlatix.AuthoringService
             {
                 SystemLogManager.WriteError(ex.Message);
                 SystemLogManager.WriteDebug(ex.StackTrace);
+                server.Response(request.CreateResponse(false));
             }
 
             SystemLogManager.WriteDebug($"OnReceiveRequest {request.GetType()} End");

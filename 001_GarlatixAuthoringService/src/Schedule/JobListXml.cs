@@ -17,22 +17,9 @@ namespace Garlatix.AuthoringService.Schedule
         /// </summary>
         [XmlArray]
         [XmlArrayItem("DeviceStatus")]
-        public List<DeviceStatusTag> DeviceStatusList
-        {
-            // Returns a fresh list built from the map, so adding items to it does not change the
-            // map.
-            get
-            {
-                var map = DeviceStatusMap;
-                if (map == null)
-                    return null;
-                else
-                    return map.Values.ToList();
-            }
-            // Duplicate EthernetAddress values make ToDictionary throw, and a null value throws as
-            // well.
-            set { DeviceStatusMap = value.ToDictionary(status => status.EthernetAddress); }
-        }
+        // XmlSerializer fills the list it gets, so this is a plain list: ScheduleManager copies the
+        // map into it before saving and builds the map from it after loading.
+        public List<DeviceStatusTag> DeviceStatusList { get; set; } = new List<DeviceStatusTag>();
 
         /// <summary>
         /// 端末アドレスをキーとした端末の状態

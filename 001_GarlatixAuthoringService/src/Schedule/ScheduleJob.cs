@@ -208,7 +208,7 @@ namespace Garlatix.AuthoringService.Schedule
         private JobResult TryGetDeviceFileList(SendInfoTag deviceInfo, string password, out List<string> fileList)
         {
             fileList = null;
-            var sxftcGetFileListResult = _service.GetFileListAsync(deviceInfo.IpAddress, password).Result;
+            var sxftcGetFileListResult = _service.GetFileListAsync(deviceInfo.IpAddress, password, new ParameterBuilder.GetFiLeList() { SubDirectory = true }).Result;
             if (sxftcGetFileListResult.ResultCode != SxftcResultCode.OK)
             {
                 return PostExecuteWithError(deviceInfo, sxftcGetFileListResult,

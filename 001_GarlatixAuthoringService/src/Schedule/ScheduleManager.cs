@@ -192,7 +192,7 @@ namespace Garlatix.AuthoringService.Schedule
             if (_jobListInfo.DeviceStatusList.Count > 0)
             {
                 var filteredStatus = _jobListInfo.DeviceStatusList.Where(status => status.LastUpdated > DateTime.Now.AddDays(-30)).ToList();
-                _jobListInfo.DeviceStatusList = filteredStatus.ToList();
+                _jobListInfo.DeviceStatusMap = filteredStatus.ToDictionary(status => status.EthernetAddress);
             }
 
             // Each saved reservation goes back through ReserveJobSchedule, so one whose time
@@ -219,10 +219,9 @@ namespace Garlatix.AuthoringService.Schedule
 
             lock (_reservedListLock)
             {
-                // Only path and time are written here; the type is not set, so a reservation
-                // reloaded from this file gets whatever type that field defaults to.
-                _jobListInfo.JobList.AddRange(_reservedJobs.Select(job => new JobTag() { Path = job.FilePath, ReservedDateTime = job.ReservedTime }));
+                _jobListInfo.JobList.AddRange(_reservedJobs.Select(job => new JobTag() { Path = job.FilePath, ReservedDateTime = job.ReservedTime, Type = job.Type }));
             }
+            _jobListInfo.DeviceStatusList = _jobListInfo.DeviceStatusMap.Values.ToList();
 
             XmlHelper.Serialize(_jobListInfo, Path.Combine(ServiceCore.ProgramDataPath, ScheduleStateFile));
         }
@@ -324,17 +323,17 @@ namespace Garlatix.AuthoringService.Schedule
                         status.LastUpdated = DateTime.Now;
                         status.Tag = tag;
                         break;
-                    // This default branch catches every result that has no case of its own,
-                    // including Cancel, which is why a cancelled time stays in the device's
-                    // reservation list.
+                    // This default branch catches every result that has no case of its own.
                     default:
                         status.Result = result;
                         status.LastUpdated = DateTime.Now;
                         break;
-                    // A fired or skipped time leaves the list; if other reservations remain, the
-                    // device goes back to Reserved at the earliest of them, otherwise to None.
+                    // A fired, skipped or cancelled time leaves the list; if other reservations
+                    // remain, the device goes back to Reserved at the earliest of them, otherwise to
+                    // None.
                     case JobResult.TimerFired:
                     case JobResult.Skip:
+                    case JobResult.Cancel:
                         status.ReservedList.Remove(update);
 
                         if (status.ReservedList.Count > 0)
