@@ -47,9 +47,4 @@ namespace Garlatix.Tests
             Directory.Delete(_root, true);
         }
     }
-
-    [CollectionDefinition("Device")]
-    public class DeviceCollection : ICollectionFixture<DeviceFixture>
-    {
-    }
 }

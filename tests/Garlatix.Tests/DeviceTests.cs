@@ -15,7 +15,7 @@ namespace Garlatix.Tests
     /// <summary>
     /// The library's device calls (SxftcService, NodeFinder) against the device stand-in.
     /// </summary>
-    [Collection("Device")]
+    [Collection("Service")]
     public class DeviceTests
     {
         private const string Ip = "127.0.0.2";
