@@ -163,8 +163,8 @@ namespace AuthoringTool
             var groupSize = Define.GetBaseResolution(group.Resolution);
             // In vertical orientation the base width and height swap per cell. With a 1920x1080
             // base, Horizontal gives 1920x1080 cells and Vertical gives 1080x1920.
-            var cellWidth = (int)(group.Direction == MultiDisplayDirectionType.Horizontal ? groupSize.Width : groupSize.Height);
-            var cellHeight = (int)(group.Direction == MultiDisplayDirectionType.Horizontal ? groupSize.Height : groupSize.Width);
+            var cellWidth = (int)(group.Direction == LayoutDirection.Horizontal ? groupSize.Width : groupSize.Height);
+            var cellHeight = (int)(group.Direction == LayoutDirection.Horizontal ? groupSize.Height : groupSize.Width);
             var deviceManager = ProjectManager.GetDeviceManager();
             return new MultiDisplayXml()
             {
@@ -243,14 +243,14 @@ namespace AuthoringTool
                 var destPath = CreateContentPath(source.Guid + Path.GetExtension(fileName));
 
                 return new ContentTag(
-                    fileFullPath: srcPath,
-                    pathInContent: destPath,
+                    fullPath: srcPath,
+                    path: destPath,
                     name: fileName,
-                    fileLength: telopFile.PlayTime,
-                    width: source.Width,
-                    height: source.Height,
-                    marqueeColor: telop.BackColor,
-                    speed: speedType);
+                    playTime: telopFile.PlayTime,
+                    width: (double)source.Width,
+                    height: (double)source.Height,
+                    background: telop.BackColor,
+                    telopSpeed: speedType);
             }
 
             ContentTag CreateImageTag(ContentFile imageFile)
@@ -261,54 +261,54 @@ namespace AuthoringTool
                     path = path.Replace(Path.GetExtension(path), ".png");
                 }
                 return new ContentTag(
-                    fileFullPath: source.FilePath,
-                    pathInContent: path,
+                    fullPath: source.FilePath,
+                    path: path,
                     name: imageFile.Name,
-                    fileLength: imageFile.PlayTime,
-                    width: source.Width,
-                    height: source.Height);
+                    playTime: imageFile.PlayTime,
+                    width: (double)source.Width,
+                    height: (double)source.Height);
             }
 
             ContentTag CreateMovieTag(ContentFile movieFile)
                 => new ContentTag(
-                    fileFullPath: source.FilePath,
-                    pathInContent: CreateContentPath(source.GetGuidFileName()),
+                    fullPath: source.FilePath,
+                    path: CreateContentPath(source.GetGuidFileName()),
                     name: movieFile.Name,
-                    fileLength: movieFile.PlayTime,
-                    width: source.Width,
-                    height: source.Height,
-                    playType: source.PlayTime);
+                    playTime: movieFile.PlayTime,
+                    width: (double)source.Width,
+                    height: (double)source.Height,
+                    contentTime: source.PlayTime);
 
             ContentTag CreateAudioTag(ContentFile audioFile)
                 => new ContentTag(
-                    fileFullPath: source.FilePath,
-                    pathInContent: CreateContentPath(source.GetGuidFileName()),
+                    fullPath: source.FilePath,
+                    path: CreateContentPath(source.GetGuidFileName()),
                     name: audioFile.Name,
-                    fileLength: audioFile.PlayTime,
-                    playType: source.PlayTime);
+                    playTime: audioFile.PlayTime,
+                    contentTime: source.PlayTime);
 
             ContentTag CreateUrlTag(ContentFile urlFile)
                 => new ContentTag(
-                    fileFullPath: source.FilePath,
-                    pathInContent: source.FilePath,
+                    fullPath: source.FilePath,
+                    path: source.FilePath,
                     name: urlFile.Name,
-                    fileLength: urlFile.PlayTime);
+                    playTime: urlFile.PlayTime);
 
             ContentTag CreateHtmlTag(ContentFile htmlFile)
                 => new ContentTag(
-                    fileFullPath: source.FilePath,
-                    pathInContent: CreateContentPath(source.GetGuidFileName()),
+                    fullPath: source.FilePath,
+                    path: CreateContentPath(source.GetGuidFileName()),
                     name: htmlFile.Name,
-                    fileLength: htmlFile.PlayTime);
+                    playTime: htmlFile.PlayTime);
 
             ContentTag CreateBlankTag(ContentFile blankFile)
                 => new ContentTag("", "", "", blankFile.PlayTime);
 
             ContentTag CreateMultiVideoTag(ContentFile multiVideoFile) 
-                => new ContentTag(source.FilePath, CreateContentPath(source.GetGuidFileName()), multiVideoFile.Name, multiVideoFile.PlayTime, source.Width, source.Height, source.PlayTime);
+                => new ContentTag(source.FilePath, CreateContentPath(source.GetGuidFileName()), multiVideoFile.Name, multiVideoFile.PlayTime, (double)source.Width, (double)source.Height, source.PlayTime);
 
             ContentTag CreateMultiPictureTag(ContentFile multiPictureFile) 
-                => new ContentTag(source.FilePath, CreateContentPath(source.GetGuidFileName()), multiPictureFile.Name, multiPictureFile.PlayTime, source.Width, source.Height);
+                => new ContentTag(source.FilePath, CreateContentPath(source.GetGuidFileName()), multiPictureFile.Name, multiPictureFile.PlayTime, (double)source.Width, (double)source.Height);
 
             switch (content.ContentType)
             {
@@ -447,11 +447,11 @@ namespace AuthoringTool
                 new LayerTag()
                 {
                     Id = layer.Id,
-                    Width = layer.Width,
-                    Height = layer.Height,
-                    PosX = layer.PosX,
-                    PosY = layer.PosY,
-                    Aspect = layer.Scalling == ContentScalling.FitLayer ? LayerTag.AspectType.Fit : LayerTag.AspectType.Clipped,
+                    Width = (double)layer.Width,
+                    Height = (double)layer.Height,
+                    PosX = (double)layer.PosX,
+                    PosY = (double)layer.PosY,
+                    Aspect = layer.Scalling == ContentScalling.FitLayer ? LayerTag.AspectType.Fit : LayerTag.AspectType.Keep,
                     Playlist = CreateContentList(layer, maxPlaytime, sourceList, sendingContentList),
                 })
                 .ToList();
@@ -471,11 +471,11 @@ namespace AuthoringTool
                 new LayerTag()
                 {
                     Id = layer.Id,
-                    Width = layer.Width,
-                    Height = layer.Height,
-                    PosX = layer.PosX,
-                    PosY = layer.PosY,
-                    Aspect = layer.Scalling == ContentScalling.FitLayer ? LayerTag.AspectType.Fit : LayerTag.AspectType.Clipped,
+                    Width = (double)layer.Width,
+                    Height = (double)layer.Height,
+                    PosX = (double)layer.PosX,
+                    PosY = (double)layer.PosY,
+                    Aspect = layer.Scalling == ContentScalling.FitLayer ? LayerTag.AspectType.Fit : LayerTag.AspectType.Keep,
                     Playlist = CreateContentList(layer, multiDisplayPosition, maxPlaytime, sourceList, sendingContentList),
                 })
                 .ToList();
@@ -514,7 +514,7 @@ namespace AuthoringTool
                 Program = new ProgramTag()
                 {
                     Name = program.Name,
-                    Type = ProgramTypeHelper.IsMultiDisplay(program.Type) ? ProgramTag.LayerType.MultiDisplay : ProgramTypeHelper.IsMultiLayer(program.Type) ? ProgramTag.LayerType.MultiLayer : ProgramTag.LayerType.Normal,
+                    Type = ProgramTypeHelper.IsMultiDisplay(program.Type) ? ProgramTag.LayerType.MultiDisplay : ProgramTypeHelper.IsMultiLayer(program.Type) ? ProgramTag.LayerType.MultiLayer : ProgramTag.LayerType.SingleLayer,
                     Width = (int)ProgramHelper.GetWidth(program),
                     Height = (int)ProgramHelper.GetHeight(program),
                     LayerList = new LayerListTag()
@@ -535,7 +535,7 @@ namespace AuthoringTool
                 Program = new ProgramTag()
                 {
                     Name = program.Name,
-                    Type = ProgramTypeHelper.IsMultiDisplay(program.Type) ? ProgramTag.LayerType.MultiDisplay : ProgramTypeHelper.IsMultiLayer(program.Type) ? ProgramTag.LayerType.MultiLayer : ProgramTag.LayerType.Normal,
+                    Type = ProgramTypeHelper.IsMultiDisplay(program.Type) ? ProgramTag.LayerType.MultiDisplay : ProgramTypeHelper.IsMultiLayer(program.Type) ? ProgramTag.LayerType.MultiLayer : ProgramTag.LayerType.SingleLayer,
                     Width = (int)ProgramHelper.GetWidth(program),
                     Height = (int)ProgramHelper.GetHeight(program),
                     LayerList = new LayerListTag()

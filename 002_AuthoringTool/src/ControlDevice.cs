@@ -126,18 +126,8 @@ namespace AuthoringTool
 
 		public bool HasError()
 		{
-			switch (Status)
-			{
-				case TransferInfo.TransferStatus.ServerError:
-				case TransferInfo.TransferStatus.ClientError:
-				case TransferInfo.TransferStatus.FileError:
-				case TransferInfo.TransferStatus.DownloadError:
-				case TransferInfo.TransferStatus.ServerOpenError:
-				case TransferInfo.TransferStatus.WriteError:
-				case TransferInfo.TransferStatus.ServerFileOpenError:
-					return true;
-			}
-			return false;
+			// The failure statuses are numbered from InternalError (100) on.
+			return Status >= TransferInfo.TransferStatus.InternalError;
 		}
 	}
 }

@@ -409,7 +409,7 @@ namespace AuthoringTool
                 ContentType type = ContentType.Unknown;
                 // The extension check here matches GetAvailableFiles; files that fail it are
                 // warned about one by one.
-                if (ContentHelper.ContentCheck(filePath,out type) == ContentCheckResult.Success)
+                if (ContentHelper.ContentCheck(filePath,out type) == ContentRegistStatus.Complete)
                 {
                     // ファイルフィルター
                     if (type != ContentType.Video && type != ContentType.Picture)

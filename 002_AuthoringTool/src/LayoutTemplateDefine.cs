@@ -15,7 +15,7 @@ namespace AuthoringTool
 			{
 				case ResolutionKey.HD:
 				case ResolutionKey._2shot4K:
-				case ResolutionKey._4K:
+				case ResolutionKey.FourK:
 				case ResolutionKey._8K:
 				case ResolutionKey._480p:
 					sizeDir = "HD";
@@ -27,7 +27,7 @@ namespace AuthoringTool
 
 			switch (direction)
 			{
-				case LayoutDirection.HORIZONTAL:
+				case LayoutDirection.Horizontal:
 					sizeDir += "_H/";
 					break;
 				default:
@@ -95,7 +95,7 @@ namespace AuthoringTool
 
 		public static System.Collections.Generic.Dictionary<int, LayoutTemplate> GetDictionary(LayoutDirection direction)
 		{
-			if (direction == LayoutDirection.HORIZONTAL)
+			if (direction == LayoutDirection.Horizontal)
 			{ return HorizontalLayouts; }
 			return VerticalLayouts;
 		}

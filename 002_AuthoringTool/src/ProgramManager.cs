@@ -147,7 +147,7 @@ namespace AuthoringTool
             // The snapshot is built on the calling thread, before the background task starts, so
             // it reflects the state at call time.
             var xmlData = GetProgramXml();
-            return Task.Run(() =>
+            return Task.Run<bool?>(() =>
             {
                 byte[] data;
 

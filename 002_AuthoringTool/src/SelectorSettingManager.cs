@@ -56,7 +56,7 @@ namespace AuthoringTool {
 			// save.
 			var xmlData = GetSelectorSettingsXml();
 
-			return Task.Run(() => {
+			return Task.Run<bool?>(() => {
 				byte[] data;
 				if (!XmlHelper.Serialize(xmlData, out data)) {
 					return false;

@@ -191,7 +191,7 @@ namespace AuthoringTool
             }
 
             ContentType contentType;
-            if (ContentHelper.ContentCheck(fileFullPath, out contentType) != CheckContentResult.Success)
+            if (ContentHelper.ContentCheck(fileFullPath, out contentType) != ContentRegistStatus.Complete)
             {
                 return AddSourceStatus.InvalidFile;
             }
@@ -350,7 +350,7 @@ namespace AuthoringTool
             }
 
             ContentType contentType;
-            if (ContentHelper.ContentCheck(html, out contentType) != CheckContentResult.Success)
+            if (ContentHelper.ContentCheck(html, out contentType) != ContentRegistStatus.Complete)
             {
                 return AddSourceStatus.InvalidFile;
             }

@@ -144,7 +144,7 @@ namespace AuthoringTool
                 var hasMedia = getFileListResult.FileList.Any(file => file.Name == "media");
                 // The media folder is listed only if the root listing contains it. Otherwise the
                 // value stays null and media cleanup is skipped.
-                GetFileListResult getMediaFileResultList = hasMedia ? _service.GetFileListAsync(device.IPAddress, device.Password, parameter: new Garlatix.Renrenia.ParameterBuilder.GetFiLeList()
+                GetFileListResult getMediaFileResultList = hasMedia ? _service.GetFileListAsync(device.IPAddress, device.Password, param: new Garlatix.Renrenia.ParameterBuilder.GetFiLeList()
                 {
                     DirectoryPath = mediaDirectory
                 }, token: default(CancellationToken)).Result : null;
@@ -167,7 +167,7 @@ namespace AuthoringTool
                 // This is true when the device already holds multidisplay.xml. It decides whether
                 // the per-device media folder is listed.
                 var hasMultiMedia = getFileListResult.FileList.Any(file => file.Name == "multidisplay.xml");
-                GetFileListResult getMultiMediaFileResultList = hasMultiMedia ? _service.GetFileListAsync(device.IPAddress, device.Password, parameter: new Garlatix.Renrenia.ParameterBuilder.GetFiLeList()
+                GetFileListResult getMultiMediaFileResultList = hasMultiMedia ? _service.GetFileListAsync(device.IPAddress, device.Password, param: new Garlatix.Renrenia.ParameterBuilder.GetFiLeList()
                 {
                     DirectoryPath = deviceMediaFolder
                 }, token: default(CancellationToken)).Result : null;
@@ -419,7 +419,7 @@ namespace AuthoringTool
                         // twice or removed while still in use.
                         if (!(hasMultiDisplay || hasMultiMedia) || fileInfo.Name != deviceFolder)
                         {
-                            var getSubContentFileResultList = _service.GetFileListAsync(device.IPAddress, device.Password, parameter: new Garlatix.Renrenia.ParameterBuilder.GetFiLeList()
+                            var getSubContentFileResultList = _service.GetFileListAsync(device.IPAddress, device.Password, param: new Garlatix.Renrenia.ParameterBuilder.GetFiLeList()
                             {
                                 DirectoryPath = fileInfo.Name
                             }, token: default(CancellationToken)).Result;
@@ -453,7 +453,7 @@ namespace AuthoringTool
         /// </summary>
         private long SizeOfFolder(Device device, string directoryName)
         {
-            var getFolderFileListResult = this._service.GetFileListAsync(device.IPAddress, device.Password, parameter: new Garlatix.Renrenia.ParameterBuilder.GetFiLeList()
+            var getFolderFileListResult = this._service.GetFileListAsync(device.IPAddress, device.Password, param: new Garlatix.Renrenia.ParameterBuilder.GetFiLeList()
             {
                 DirectoryPath = directoryName,
                 SubDirectory = true
@@ -991,7 +991,7 @@ namespace AuthoringTool
                 {
                     string version = String.Empty;
                     var result = this._service.GetStatusAsync(ipAddress).Result;
-                    if (result.ResultCode == SxftcResultCode.Succeeded)
+                    if (result.ResultCode == SxftcResultCode.OK)
                     {
                         Dictionary<string, string> generalStatus = null;
                         if (result.StatusInfo.TryGetValue(GeneralStatusCategory, out generalStatus))

@@ -51,15 +51,14 @@ namespace AuthoringTool
 
 			var code = result.ResultCode;
 			// Result codes 40 through 45 inclusive are all treated as transfer failures.
-			if (((40 <= (int)code) && ((int)code <= 45))
-				|| (code == SxftcResultCode.INCOMPATIBLE_FILENAME))
+			if ((40 <= (int)code) && ((int)code <= 45))
 			{
 				return TransferStatus.TransferFail;
 			}
-			if (code == SxftcResultCode.FILE_NOT_FOUND)
+			if (code == SxftcResultCode.FileNotFound)
 				return TransferStatus.FileNotFound;
-			if ((code == SxftcResultCode.FILE_DOWNLOAD_FAIL)
-				|| (code == SxftcResultCode.CHECKED_OUT))
+			if ((code == SxftcResultCode.InternalError)
+				|| (code == SxftcResultCode.ContentIsLocked))
 			{
 				return TransferStatus.TransferFail;
 			}

@@ -611,11 +611,29 @@ namespace AuthoringTool.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Content files.
+        /// </summary>
+        internal static string FileFilter_Content {
+            get {
+                return ResourceManager.GetString("FileFilter_Content", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Telop file .
         /// </summary>
         internal static string FileFilter_TelopFile {
             get {
                 return ResourceManager.GetString("FileFilter_TelopFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Web pages.
+        /// </summary>
+        internal static string FileFilter_WebFile {
+            get {
+                return ResourceManager.GetString("FileFilter_WebFile", resourceCulture);
             }
         }
 
