@@ -42,5 +42,33 @@ namespace AuthoringTool
 
         [XmlArray("AddressList"), XmlArrayItem("Address")]
         public List<string> AddressList { get; set; } = new List<string>();
+
+        /// <summary>The browser that shows previews; null until one is chosen.</summary>
+        [XmlElement("UseBrowser")]
+        public BrowserInfo UseBrowser { get; set; }
+
+        /// <summary>
+        /// Edge (msedge.exe, or the legacy MicrosoftEdge.exe) is opened through EdgeLauncher.
+        /// </summary>
+        public static bool IsEdgeBrowser(BrowserInfo browser)
+        {
+            var file = System.IO.Path.GetFileName(browser?.Path ?? string.Empty);
+            return string.Compare(file, "msedge.exe", true) == 0 || string.Compare(file, "MicrosoftEdge.exe", true) == 0;
+        }
+    }
+
+    /// <summary>
+    /// An installed browser: its name, program path and version ("major.minor...").
+    /// </summary>
+    public class BrowserInfo
+    {
+        [XmlAttribute("Name")]
+        public string Name { get; set; }
+
+        [XmlAttribute("Path")]
+        public string Path { get; set; }
+
+        [XmlAttribute("Version")]
+        public string Version { get; set; } = string.Empty;
     }
 }

@@ -57,10 +57,15 @@ namespace AuthoringTool
         }
 
         /// <summary>
-        /// The name of the file on the device: the Guid with the source's extension.
+        /// The name of the file on the device: the Guid with the source's extension; for a web
+        /// content, its page under a folder named by the Guid (the root folder goes there).
         /// </summary>
         public string GetGuidFileName()
         {
+            if (!string.IsNullOrEmpty(RootDir))
+            {
+                return Guid + "/" + FilePath.Substring(RootDir.Length).TrimStart('\\', '/').Replace('\\', '/');
+            }
             return Guid + Path.GetExtension(FilePath);
         }
 
