@@ -287,9 +287,10 @@ namespace AuthoringTool
 		#region スケジュールの繰り返し設定の色(きれいで多様な色が望ましい)
 		/// <summary>
 		/// The positive ids 1 to 10 have their own colours. The negative keys are reserved for the
-		/// unset and sample states.
+		/// unset and sample states. The brushes here are properties, not fields, so Define's other
+		/// members load where no WPF is (the model's tests under Mono).
 		/// </summary>
-		public static readonly Dictionary<long, System.Windows.Media.SolidColorBrush> TimeLineImageColorDic = new Dictionary<long, System.Windows.Media.SolidColorBrush>
+		public static Dictionary<long, System.Windows.Media.SolidColorBrush> TimeLineImageColorDic => new Dictionary<long, System.Windows.Media.SolidColorBrush>
 		{
 			{ 1, System.Windows.Media.Brushes.MistyRose},
 			{ 2, System.Windows.Media.Brushes.LightCyan},
@@ -308,10 +309,10 @@ namespace AuthoringTool
 		//繰り返し設定END
 
 		////繰り返し設定日数表示色
-		public static System.Windows.Media.Brush OneDayColor = System.Windows.Media.Brushes.Lavender;
-		public static System.Windows.Media.Brush EveryDayColor = System.Windows.Media.Brushes.PaleGreen;
-		public static System.Windows.Media.Brush EveryWeekColor = System.Windows.Media.Brushes.Pink;
-		public static System.Windows.Media.Brush PeriodColor = System.Windows.Media.Brushes.Wheat;
+		public static System.Windows.Media.Brush OneDayColor => System.Windows.Media.Brushes.Lavender;
+		public static System.Windows.Media.Brush EveryDayColor => System.Windows.Media.Brushes.PaleGreen;
+		public static System.Windows.Media.Brush EveryWeekColor => System.Windows.Media.Brushes.Pink;
+		public static System.Windows.Media.Brush PeriodColor => System.Windows.Media.Brushes.Wheat;
 
 		// 完全なTime型が無いので設定する定数DateTime
 		public static System.DateTime DefaultDate = new System.DateTime(2019, 1, 1, 0, 0, 0);//2019

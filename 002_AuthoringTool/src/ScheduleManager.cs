@@ -84,6 +84,49 @@ namespace AuthoringTool
             return _collection.TryGet(id);
         }
 
+        public Schedule GetSchedule(string name)
+        {
+            return _collection.Collection.FirstOrDefault(schedule => string.Compare(schedule.Name, name) == 0);
+        }
+
+        /// <summary>
+        /// Schedule names are unique; a name already in use is refused.
+        /// </summary>
+        public bool AddSchedule(Schedule schedule)
+        {
+            if (GetSchedule(schedule.Name) != null)
+            {
+                return false;
+            }
+            _collection.Add(schedule);
+            return true;
+        }
+
+        /// <summary>
+        /// Replaces the schedule called oldName in its place, keeping its id; refused when another
+        /// schedule already holds the new name.
+        /// </summary>
+        public bool UpdateSchedule(Schedule schedule, string oldName)
+        {
+            var old = GetSchedule(oldName);
+            if (schedule == null || old == null || _collection.Collection.Any(s => s != old && string.Compare(s.Name, schedule.Name) == 0))
+            {
+                return false;
+            }
+            var index = _collection.IndexOf(old);
+            _collection.Remove(old);
+            schedule.Id = old.Id;
+            schedule.LastUpdated = DateTime.Now;
+            _collection.Insert(index, schedule);
+            return true;
+        }
+
+        public bool RemoveSchedule(string name)
+        {
+            var schedule = GetSchedule(name);
+            return schedule != null && _collection.Remove(schedule);
+        }
+
         public IEnumerable<Schedule> GetSchedulesWhere(Func<Schedule, bool> predicate)
         {
             return _collection.Collection.Where(predicate).ToList();
