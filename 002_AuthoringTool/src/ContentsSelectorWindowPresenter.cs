@@ -369,7 +369,7 @@ namespace AuthoringTool
                 marquee.SetMessageText(Properties.Resources.Export_Preparing);
                 string content = String.Empty;
                 ValidCheckResult validResult = SelectorSettingHelper.IsValidSelectorSetting(setting, out content);
-                if (validResult != ValidCheckResult.Success)
+                if (validResult != ValidCheckResult.OK)
                 {
                     return ValidCheckResultHelper.GetValidCheckResultMessage(validResult, content);
                 }

@@ -355,7 +355,7 @@ namespace AuthoringTool
 
 					string illegalCharFileName;
 					var ret = ProgramHelper.IsValidProgram(program, out illegalCharFileName);
-					if (ret != ValidCheckResult.Valid)
+					if (ret != ValidCheckResult.OK)
 					{
 						return ValidCheckResultHelper.GetValidCheckResultMessage(ret, illegalCharFileName);
 					}

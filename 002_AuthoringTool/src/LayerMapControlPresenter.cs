@@ -696,8 +696,8 @@ namespace AuthoringTool
             {
                 decimal prevWidth = (decimal)_prevResolution.Value.Width;
                 decimal prevHeight = (decimal)_prevResolution.Value.Height;
-                decimal converntWidth = direction == LayoutDirection.Landscape ? (decimal)current.Width : (decimal)current.Height;
-                decimal converntHeight = direction == LayoutDirection.Landscape ? (decimal)current.Height : (decimal)current.Width;
+                decimal converntWidth = direction == LayoutDirection.Horizontal ? (decimal)current.Width : (decimal)current.Height;
+                decimal converntHeight = direction == LayoutDirection.Horizontal ? (decimal)current.Height : (decimal)current.Width;
 
                 // The smaller of the two ratios is used for both axes so the old layout fits whole
                 // and keeps its aspect ratio. Example: 1920x1080 to 1280x1024 gives 0.667 and
@@ -761,7 +761,7 @@ namespace AuthoringTool
 
             // The size is saved in landscape order, matching the swap above, so the next
             // orientation change compares like with like.
-            _prevResolution = direction == LayoutDirection.Landscape ? current : new Size(current.Height, current.Width);
+            _prevResolution = direction == LayoutDirection.Horizontal ? current : new Size(current.Height, current.Width);
         }
 
         private void AdjustLayerProperty(LayerImage img)

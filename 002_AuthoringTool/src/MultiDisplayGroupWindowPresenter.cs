@@ -595,7 +595,7 @@ namespace AuthoringTool
 
         #region スケジュール処理
         /// <summary>
-        /// A device counts as transferring when its status is Transfer, Transferring or Success.
+        /// A device counts as transferring when its status is Preparing, InProgress or Completed.
         /// </summary>
         private bool CheckTransferStatus(Device device)
         {
@@ -603,9 +603,9 @@ namespace AuthoringTool
 
             switch (status)
             {
-                case TransferInfo.TransferStatus.Transfer:
-                case TransferInfo.TransferStatus.Transferring:
-                case TransferInfo.TransferStatus.Success:
+                case TransferInfo.TransferStatus.Preparing:
+                case TransferInfo.TransferStatus.InProgress:
+                case TransferInfo.TransferStatus.Completed:
                     return true;
                 default:
                     break;

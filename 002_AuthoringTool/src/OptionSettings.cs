@@ -29,9 +29,9 @@ namespace AuthoringTool
         [XmlElement("ShowWarningAAC")]
         public bool ShowWarningAAC { get; set; } = true;
 
-        /// <summary>The folder split contents are written to.</summary>
+        /// <summary>The folder split contents are written to (by default under the user's documents).</summary>
         [XmlElement("SplitOutputPath")]
-        public string SplitOutputPath { get; set; } = string.Empty;
+        public string SplitOutputPath { get; set; } = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "SplitContents");
 
         /// <summary>The device search options, as last read from the service's configuration.</summary>
         [XmlElement("UseBroadcast")]

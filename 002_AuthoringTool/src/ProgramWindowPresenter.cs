@@ -559,11 +559,11 @@ namespace AuthoringTool
             var fourkVideos = sourceFiles.Where(file => file.ContentType == ContentType.Video && SourceFileHelper.IsFourkContent(file)).ToArray();
             // 4K video in a non-4K single-layer program needs confirmation; a "No" removes only
             // the 4K videos and keeps the rest.
-            if (fourkVideos.Count() > 0 && programModel.Program.Type == ProgramType.SingleLayer && programModel.Resolution != LayoutResolutionType.Fourk)
+            if (fourkVideos.Count() > 0 && programModel.Program.Type == ProgramType.SingleLayer && programModel.Resolution != ResolutionKey.FourK)
             {
                 var warningMessageBox = new ProgramWarningMessageBox(MessageBoxWithCheck.ButtonMode.YesNo);
                 var result = true;
-                if (programModel.Direction == LayoutDirection.Landscape)
+                if (programModel.Direction == LayoutDirection.Horizontal)
                 {
                     result = warningMessageBox.ShowDialog(Window, Resources.Msg_SingleLayer_NotFourk) == true;
                 }
@@ -926,8 +926,8 @@ namespace AuthoringTool
             var layerManager = program.GetLayerManager();
             LayoutResolution resolution = Define.ResolutionList[program.Resolution];
 
-            var width = (program.Direction == LayoutDirection.Landscape) ? resolution.Size.Width : resolution.Size.Height;
-            var height = (program.Direction == LayoutDirection.Landscape) ? resolution.Size.Height : resolution.Size.Width;
+            var width = (program.Direction == LayoutDirection.Horizontal) ? resolution.Size.Width : resolution.Size.Height;
+            var height = (program.Direction == LayoutDirection.Horizontal) ? resolution.Size.Height : resolution.Size.Width;
 
             for (int i = 0; i < template.LayerInfoList.Count(); i++)
             {

@@ -32,6 +32,36 @@ namespace AuthoringTool
             return merged.OrderBy(tl => tl.StartTime).ToList();
         }
 
+        /// <summary>
+        /// Checks a schedule before it is sent: NoProgram (with the schedule's name) when it plays
+        /// nothing from yesterday on or names a program that is gone, else the first program
+        /// check that fails (with the name that check gives).
+        /// </summary>
+        public static ValidCheckResult IsValidSchedule(this Schedule schedule, out string targetName)
+        {
+            targetName = schedule.Name;
+            var programIds = GetMergedTimeLines(schedule, DateTime.Now.Date.AddDays(-1)).Select(tl => tl.ProgramID);
+            if (schedule.DefaultProgramID != Program.InvalidID)
+            {
+                programIds = programIds.Concat(new[] { schedule.DefaultProgramID });
+            }
+            var programs = programIds.Distinct().Select(id => ProjectManager.GetProgramManager().GetProgram(id)).ToList();
+            if (programs.Count == 0 || programs.Contains(null))
+            {
+                return ValidCheckResult.NoProgram;
+            }
+            var checkedSources = new Dictionary<long, ValidCheckResult>();
+            foreach (var program in programs)
+            {
+                var result = program.IsValidProgram(checkedSources, out targetName);
+                if (result != ValidCheckResult.OK)
+                {
+                    return result;
+                }
+            }
+            return ValidCheckResult.OK;
+        }
+
         private static IEnumerable<TimeLine> Cut(TimeLine piece, TimeLine prior)
         {
             if (TimeLine.PeriodCompare(piece, prior) == TimeLineCompareResult.None)

@@ -281,7 +281,7 @@ namespace AuthoringTool
                             device.UpdateTransferStatus(progLevel, convertedStatus);
                         }).Result;
 
-                        if (statusResult != ServiceMediator.PipeResultCode.Successful)
+                        if (statusResult != ServiceMediator.PipeResultCode.Success)
                         {
                             serviceErrorOccred = true;
                         }

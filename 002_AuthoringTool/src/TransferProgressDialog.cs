@@ -334,7 +334,7 @@ namespace AuthoringTool
                     switch (result)
                     {
                         case ServiceMediator.PipeResultCode.CommunicationError:
-                        case ServiceMediator.PipeResultCode.ChannelFaulted:
+                        case ServiceMediator.PipeResultCode.ReadError:
                             error = Properties.Resources.Msg_ServiceCommunicationError;
                             break;
                         default:

@@ -233,7 +233,7 @@ namespace AuthoringTool
         private bool ValidateAuthority(out string message)
         {
             // The checkbox maps to only two roles: checked gives Admin, anything else gives User.
-            return _currentUser.TrySetAuthority(this.ViewModel.IsAdmin ? UserAuthority.Admin : UserAuthority.User, out message);
+            return _currentUser.TrySetAuthority(this.ViewModel.IsAdmin ? UserAuthority.Administrator : UserAuthority.User, out message);
         }
 
         /// <summary>

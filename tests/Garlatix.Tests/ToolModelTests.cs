@@ -190,6 +190,7 @@ namespace Garlatix.Tests
             var device = new Device { MACAddress = "00:11:22:AA:BB:01", IPAddress = "127.0.0.2", Password = "pw" };
             project.DeviceManager.AddNewDevice(device);
 
+            Assert.Equal(ValidCheckResult.OK, schedule.IsValidSchedule(out _));
             Assert.True(AiringFileCreator.CreateScheduleFiles(new[] { new UploadDeviceInfo { Device = device, Schedule = schedule } }, Day, Path.Combine(_dir, "out"), out var sendFile, out var fileLists));
 
             var sending = XmlHelper.Deserialize<SendingXml>(sendFile);
