@@ -43,8 +43,8 @@ namespace AuthoringTool
     {
       InitializeComponent();
       // The XAML binds Header and DeviceItems through this DataContext. Neither setter raises a
-      // notification, so assign both before showing the dialog.
-      DataContext = this;
+      // notification, so it is set on Loaded, after the caller has assigned both.
+      Loaded += (s, e) => DataContext = this;
     }
 
     /// <summary>

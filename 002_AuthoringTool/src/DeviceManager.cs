@@ -233,6 +233,13 @@ namespace AuthoringTool
         }
         #endregion
 
+        #region maps
+        public IEnumerable<Map> GetAllMaps()
+        {
+            return _maps.Collection.ToList();
+        }
+        #endregion
+
         #region device groups
         public IEnumerable<DeviceGroup> GetAllDeviceGroups()
         {

@@ -337,7 +337,15 @@ namespace AuthoringTool
             }
         }
 
-        public System.Windows.Input.ICommand GroupButton { get; set; }
+        System.Windows.Input.ICommand _groupButton;
+        /// <summary>
+        /// Set by the presenter after the window has its DataContext, so it announces the change.
+        /// </summary>
+        public System.Windows.Input.ICommand GroupButton
+        {
+            get => _groupButton;
+            set => SetValue(ref _groupButton, value);
+        }
         public System.Windows.Input.ICommand DeviceButton { get; set; }
 
         #endregion

@@ -71,6 +71,7 @@ namespace AuthoringTool
             // Event定義
             Window.ContentRendered += Window_ContentRendered;
             Window.ComboSelectionChanged = OnComboSelectionChanged;
+            Window.LayoutSetting = OnLayoutSetting;
             Window.Loaded += Window_Loaded;
             ViewModel.GroupButton = new RelayCommand<MultiDisplayGroupButtonType>(OnGroupButtonClicked, CanGroupButtonClick);
             ViewModel.ScaleValue = settings.MultiGroupScale;
@@ -666,6 +667,26 @@ namespace AuthoringTool
         private void OnComboSelectionChanged(object sender, object data)
         {
             this.MultiDisplayGroupSelectionChange();
+        }
+
+        /// <summary>
+        /// The rows and columns button: the setting menu opens with the edited group's grid, and
+        /// its OK sets the group's rows and columns.
+        /// </summary>
+        private void OnLayoutSetting(object sender, object data)
+        {
+            var group = ViewModel.MultiDisplayGroupModel;
+            if (group == null)
+            {
+                return;
+            }
+            var menu = new MultiDisplaySettingMenu();
+            menu.MultiDisplayMenuOKClicked = (s, e) =>
+            {
+                ViewModel.Rows = menu.RowNum;
+                ViewModel.Columns = menu.ColumnNum;
+            };
+            menu.Show(Window, new MultiDisplayLayout(group.Rows, group.Columns));
         }
 
         private void Window_Loaded(object sender, object data)

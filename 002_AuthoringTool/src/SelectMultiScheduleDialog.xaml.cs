@@ -28,7 +28,8 @@ namespace AuthoringTool
     public SelectMultiScheduleDialog()
     {
       InitializeComponent();
-      DataContext = this;
+      // Set on Loaded, after the caller has filled ScheduleList, which announces no change.
+      Loaded += (s, e) => DataContext = this;
 
       // Each row's Detail button passes its Schedule. Any other parameter is ignored.
       DetailCommand = new RelayCommand(o =>

@@ -11,8 +11,10 @@ namespace AuthoringTool
         public SelectScheduleDialog()
         {
             InitializeComponent();
-            // XAML bindings for the grid's rows and selection resolve against this dialog.
-            DataContext = this;
+            // XAML bindings for the grid's rows and selection resolve against this dialog. It is set
+            // on Loaded because callers fill ScheduleList after construction and it announces no
+            // change.
+            Loaded += (s, e) => DataContext = this;
         }
 
         private void OnOkClick(object sender, RoutedEventArgs e)

@@ -24,7 +24,9 @@ namespace AuthoringTool
             this.PositiveButtonName = Properties.Resources.Button_OK;
             this.NegativeButtonName = Properties.Resources.Button_Cancel;
             InitializeComponent();
-            DataContext = this;
+            // Set on Loaded: callers fill Label and Text after construction, and they announce no
+            // change.
+            Loaded += (s, e) => DataContext = this;
         }
 
         private void OnOkClick(object sender, RoutedEventArgs e)
