@@ -21,6 +21,29 @@ namespace AuthoringTool
             NewPassword1.MaxLength = 15;
             NewPassword2.MaxLength = 15;
         }
+
+        /// <summary>
+        /// A PasswordBox cannot bind, so the entries are handed to the shared UserInfoControlModel.
+        /// </summary>
+        private void OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is UserInfoControlModel model)
+            {
+                model.CurrentPassword = CurrentPassword.Password;
+                model.Password = NewPassword1.Password;
+                model.IsPasswordCompared = NewPassword1.Password == NewPassword2.Password;
+            }
+        }
+
+        /// <summary>
+        /// Each edit starts with empty entries.
+        /// </summary>
+        private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            CurrentPassword.Clear();
+            NewPassword1.Clear();
+            NewPassword2.Clear();
+        }
     }
 
     /// <summary>
@@ -38,6 +61,21 @@ namespace AuthoringTool
             // Same 15-character cap as the change-password control.
             NewPassword1.MaxLength = 15;
             NewPassword2.MaxLength = 15;
+        }
+
+        private void OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is UserInfoControlModel model)
+            {
+                model.Password = NewPassword1.Password;
+                model.IsPasswordCompared = NewPassword1.Password == NewPassword2.Password;
+            }
+        }
+
+        private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            NewPassword1.Clear();
+            NewPassword2.Clear();
         }
     }
 }

@@ -161,6 +161,70 @@ namespace AuthoringTool
         }
 
         /// <summary>
+        /// Exports the open project into folder as ProjectExportDefine lays it out, for ImportAsync:
+        /// the project files, the users (usersData, as the service keeps them) and the service
+        /// configuration, then each source file into contents\Guid (a web content: its root folder;
+        /// a split content: its split files beside it; a file missing on this PC is left out).
+        /// progress gets the name of each step; a cancel stops between the contents.
+        /// </summary>
+        public static Task<bool> ExportAsync(string folder, byte[] usersData, ServiceConfiguration config, Action<string> progress, CancellationToken token)
+        {
+            return Task.Run(() =>
+            {
+                try
+                {
+                    var project = Instance;
+                    var projectDir = Path.Combine(folder, ProjectExportDefine.ProjectDir);
+                    var contentsDir = Path.Combine(folder, ProjectExportDefine.ContentsDir);
+                    Directory.CreateDirectory(projectDir);
+                    Directory.CreateDirectory(contentsDir);
+
+                    progress?.Invoke(Properties.Resources.ImportProjectText);
+                    File.WriteAllBytes(Path.Combine(projectDir, ProjectExportDefine.SourceFileXmlName), project.SourceFileManager.GetSourceFilesEncData());
+                    File.WriteAllBytes(Path.Combine(projectDir, ProjectExportDefine.ProgramXmlName), project.ProgramManager.GetProgramEncData());
+                    File.WriteAllBytes(Path.Combine(projectDir, ProjectExportDefine.ScheduleXmlName), project.ScheduleManager.GetSchedulesEncData());
+                    File.WriteAllBytes(Path.Combine(projectDir, ProjectExportDefine.DeviceXmlName), project.DeviceManager.GetDevicesEncData());
+                    File.WriteAllBytes(Path.Combine(projectDir, ProjectExportDefine.SelectorSettingXmlName), project.SelectorSettingManager.GetSelectorSettingsEncData());
+                    File.WriteAllBytes(Path.Combine(projectDir, ProjectExportDefine.UsersXmlName), usersData);
+                    if (!XmlHelper.Serialize(config, Path.Combine(projectDir, ProjectExportDefine.SettingsXmlName)))
+                    {
+                        return false;
+                    }
+
+                    foreach (var source in project.SourceFileManager.GetAllFiles().Where(source => source.ContentType != ContentType.Url))
+                    {
+                        if (token.IsCancellationRequested)
+                        {
+                            return false;
+                        }
+                        progress?.Invoke(source.Name);
+                        var dst = Path.Combine(contentsDir, source.Guid);
+                        if (!string.IsNullOrEmpty(source.RootDir))
+                        {
+                            if (Directory.Exists(source.RootDir))
+                            {
+                                Utilities.DirectoryCopy(source.RootDir, dst);
+                            }
+                            continue;
+                        }
+                        Directory.CreateDirectory(dst);
+                        var files = new[] { source.FilePath }.Concat(source.CroppedInfo?.FileList.Select(file => file.FilePath) ?? Enumerable.Empty<string>());
+                        foreach (var file in files.Where(File.Exists))
+                        {
+                            File.Copy(file, Path.Combine(dst, Path.GetFileName(file)), true);
+                        }
+                    }
+                    return true;
+                }
+                catch (Exception e)
+                {
+                    SystemLog.Error($"Export project : {e.Message}");
+                    return false;
+                }
+            });
+        }
+
+        /// <summary>
         /// Points a source file into its folder dst\Guid: a file by its name, a web content by
         /// its path under its root folder, a split content's files beside it.
         /// </summary>
