@@ -377,7 +377,7 @@ namespace AuthoringTool
         private DateTime? GetBackupTimeStamp()
         {
             DateTime? timeStamp = null;
-            string backupDir = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"fabrikam\SX Sign Control Software\Backup");
+            string backupDir = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"garlatix\SX Sign Control Software\Backup");
             if (Directory.Exists(backupDir))
             {
                 string[] backupFiles = Directory.GetFiles(backupDir);
