@@ -216,6 +216,36 @@ namespace Garlatix.Tests
         }
 
         [Fact]
+        public void ProjectExportIsTheFolderLayoutTheImportReadsBack()
+        {
+            var sources = ProjectManager.Instance.SourceFileManager;
+            var root = WebContent("exported-site");
+            Assert.Equal(AddSourceStatus.Added, sources.AddSourceFile(Path.Combine(root, "index.html"), root, "exported-site"));
+            var audioPath = Path.Combine(_dir, "export.aac");
+            File.WriteAllBytes(audioPath, new byte[] { 0xFF, 0xF1, 0x50, 0x80, 0x02, 0x1F, 0xFC }.Concat(new byte[10]).ToArray());
+            Assert.Equal(AddSourceStatus.None, sources.AddSourceFile(audioPath));
+            Assert.Equal(AddSourceStatus.Added, sources.AddSourceFile_Html("http://127.0.0.1/exported", "exported"));
+            var config = new AuthoringTool.Service.ServiceConfiguration { UseSpecificAddress = true, SpecificAddressList = { "127.0.0.2" } };
+
+            var folder = Path.Combine(_dir, "export");
+            Assert.True(ProjectManager.ExportAsync(folder, new byte[] { 1, 2, 3 }, config, null, System.Threading.CancellationToken.None).Result);
+
+            var project = Path.Combine(folder, ProjectExportDefine.ProjectDir);
+            var names = new[] { ProjectExportDefine.SourceFileXmlName, ProjectExportDefine.ProgramXmlName, ProjectExportDefine.ScheduleXmlName, ProjectExportDefine.DeviceXmlName, ProjectExportDefine.SelectorSettingXmlName, ProjectExportDefine.UsersXmlName, ProjectExportDefine.SettingsXmlName };
+            Assert.All(names, name => Assert.True(File.Exists(Path.Combine(project, name))));
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(project, ProjectExportDefine.UsersXmlName)));
+            Assert.Equal(new[] { "127.0.0.2" }, XmlHelper.Deserialize<AuthoringTool.Service.ServiceConfiguration>(Path.Combine(project, ProjectExportDefine.SettingsXmlName)).SpecificAddressList);
+
+            var imported = SourceFileManager.ImportAsync(Path.Combine(project, ProjectExportDefine.SourceFileXmlName)).Result;
+            var contents = Path.Combine(folder, ProjectExportDefine.ContentsDir);
+            var web = imported.GetSourceFile(Path.Combine(root, "index.html"));
+            Assert.True(File.Exists(Path.Combine(contents, web.Guid, "index.html")));
+            Assert.True(File.Exists(Path.Combine(contents, web.Guid, "img", "a.png")));
+            Assert.True(File.Exists(Path.Combine(contents, imported.GetSourceFile(audioPath).Guid, "export.aac")));
+            Assert.False(Directory.Exists(Path.Combine(contents, imported.GetSourceFile("http://127.0.0.1/exported").Guid)));
+        }
+
+        [Fact]
         public void ContentCheckSortsFilesByKindAndCoding()
         {
             string Write(string name, byte[] data) { var path = Path.Combine(_dir, name); File.WriteAllBytes(path, data); return path; }
