@@ -377,7 +377,7 @@ namespace AuthoringTool
         private DateTime? GetBackupTimeStamp()
         {
             DateTime? timeStamp = null;
-            string backupDir = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"fabrikam\SX Sign Control Software\Backup");
+            string backupDir = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), @"garlatix\SX Sign Control Software\Backup");
             if (Directory.Exists(backupDir))
             {
                 string[] backupFiles = Directory.GetFiles(backupDir);
@@ -728,39 +728,5 @@ namespace AuthoringTool
             model.VisibilityByUser = (loginedUser.Authority == UserAuthority.Administrator) ? Visibility.Visible : Visibility.Collapsed;
         }
         #endregion
-    }
-
-    /// <summary>
-    /// ウィンドウの遷移要求を行うときのイベント引数
-    /// </summary>
-    public class WindowTransitionRequestEventArgs : EventArgs
-    {
-        /// <summary>
-        /// メニュー
-        /// </summary>
-        public LauncherControlMenus Menu { get; set; }
-
-        /// <summary>
-        /// ウィンドウに渡すデータ
-        /// </summary>
-        public object Data { get; set; }
-
-        /// <summary>
-        /// デフォルトコンストラクタ
-        /// </summary>
-        public WindowTransitionRequestEventArgs()
-        {
-        }
-
-        /// <summary>
-        /// 値を指定する引数付きコンストラク
-        /// </summary>
-        /// <param name="menu">メニュー</param>
-        /// <param name="data">ウィンドウに渡すデータ</param>
-        public WindowTransitionRequestEventArgs(LauncherControlMenus menu, object data)
-        {
-            this.Menu = menu;
-            this.Data = data;
-        }
     }
 }
