@@ -415,14 +415,4 @@ namespace AuthoringTool
 			ExportButtonClicked();
 		}
 	}
-
-	public class ErrorContents
-	{
-		public SourceFile SourceFile { get; private set; }
-
-		public ErrorContents(SourceFile sf)
-		{
-			SourceFile = sf;
-		}
-	}
 }

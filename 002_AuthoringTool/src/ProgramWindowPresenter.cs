@@ -1127,6 +1127,8 @@ namespace AuthoringTool
                 }
             }
 
+            _contentScheduleDialog.ScaleSlider.Value = setting.ContentScheduleScale;
+
             var size = new Size(_contentScheduleDialog.Width, _contentScheduleDialog.Height);
             var point = Utilities.GetParentCenterPosition(Window, size);
 

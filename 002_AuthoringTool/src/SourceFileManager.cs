@@ -311,7 +311,7 @@ namespace AuthoringTool
                 Name = name,
                 FilePath = job.SourcePath,
                 FileSize = info.Length,
-                ContentType = (job.ContentType == ContentType.Video) ? ContentType.CroppedVideo : ContentType.CroppedPicture,
+                ContentType = (job.ContentType == ContentType.Video) ? ContentType.MultiVideo : ContentType.MultiPicture,
                 TimeStamp = File.GetLastWriteTime(job.SourcePath),
                 PlayTime = playTimeSec,
                 Width = size.IsEmpty ? 0 : (decimal)size.Width,

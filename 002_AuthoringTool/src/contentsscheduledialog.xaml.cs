@@ -58,6 +58,9 @@ namespace AuthoringTool
 
         public void Show(Window owner, ProgramModel program)
         {
+            // The zoom of the slider is applied first, so the layers are drawn at its scale.
+            ViewModel.Scale = ScaleSlider.Value;
+            _presenter.ScaleUpdated();
             // ProgramChanged runs here, before the owner is set and the dialog is shown.
             this.ProgramModel = program;
             this.Owner = owner;
@@ -138,6 +141,7 @@ namespace AuthoringTool
 
         private void ScheduleScaleSlider_ValueChanged(object sender, RoutedEventArgs e)
         {
+            ViewModel.Scale = ScaleSlider.Value;
             _presenter.ScaleUpdated();
         }
 

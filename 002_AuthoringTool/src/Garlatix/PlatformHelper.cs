@@ -46,6 +46,12 @@ namespace Garlatix
             Windows8,
             Windows8_1,
             Windows10,
+            /// <summary>
+            /// The player OS 4.00, from which a player shows more than FullHD per screen and
+            /// plays H.265; content splitting compares against it. No host version reaches it,
+            /// so split contents keep the FullHD limit and H.264.
+            /// </summary>
+            Ver400,
         }
 
         /// <summary>

@@ -2931,5 +2931,68 @@ namespace AuthoringTool.Properties {
                 return ResourceManager.GetString("Year", resourceCulture);
             }
         }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Split videos cannot be added to a multi-layer program..
+        /// </summary>
+        internal static string Msg_AddContent_CropedContentError {
+            get {
+                return ResourceManager.GetString("Msg_AddContent_CropedContentError", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Videos can be placed on one layer only: layer {0} already holds them..
+        /// </summary>
+        internal static string Msg_AddContent_ExistsVideoLayer {
+            get {
+                return ResourceManager.GetString("Msg_AddContent_ExistsVideoLayer", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Web contents can be placed on two layers only: layers {0} already hold them..
+        /// </summary>
+        internal static string Msg_AddContent_ExistsHtmlLayer {
+            get {
+                return ResourceManager.GetString("Msg_AddContent_ExistsHtmlLayer", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Remove the selected layer and its contents?.
+        /// </summary>
+        internal static string Msg_ConfirmRemoveLayer {
+            get {
+                return ResourceManager.GetString("Msg_ConfirmRemoveLayer", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The content "{0}" is used by these programs. Delete it and remove it from them?.
+        /// </summary>
+        internal static string Msg_DeleteContentInUse {
+            get {
+                return ResourceManager.GetString("Msg_DeleteContentInUse", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The program "{0}" is used by these schedules and selector settings. Delete it and remove it from them?.
+        /// </summary>
+        internal static string Msg_DeleteProgramInUse {
+            get {
+                return ResourceManager.GetString("Msg_DeleteProgramInUse", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to These devices belong to multi-display groups. Delete them and remove them from the groups?.
+        /// </summary>
+        internal static string Msg_DeleteDeviceInGroup {
+            get {
+                return ResourceManager.GetString("Msg_DeleteDeviceInGroup", resourceCulture);
+            }
+        }
     }
 }
