@@ -36,8 +36,8 @@ namespace AuthoringTool
             // ViewModel is read through the presenter, so the presenter must exist before
             // DataContext is set.
             this._presenter = new TelopDialogPresenter() { Owner = this };
-            DataContext = ViewModel;
             InitializeControls();
+            DataContext = ViewModel;
         }
 
         /// <summary>
@@ -48,8 +48,8 @@ namespace AuthoringTool
         {
             InitializeComponent();
             this._presenter = new TelopDialogPresenter(sourceFile, telop) { Owner = this };
-            DataContext = ViewModel;
             InitializeControls();
+            DataContext = ViewModel;
         }
         #endregion
 
