@@ -14,7 +14,8 @@ namespace AuthoringTool
         public ScheduleRemoveErrorDialog()
         {
             InitializeComponent();
-            DataContext = this;
+            // Bound on Loaded, after ShowDialog has filled the properties, which notify nothing.
+            Loaded += ( sender, e ) => DataContext = this;
         }
 
         /// <summary>
