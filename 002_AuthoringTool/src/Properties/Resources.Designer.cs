@@ -2931,5 +2931,32 @@ namespace AuthoringTool.Properties {
                 return ResourceManager.GetString("Year", resourceCulture);
             }
         }
+
+        /// <summary>
+        ///   Looks up a localized string similar to New schedule.
+        /// </summary>
+        internal static string NewScheduleName {
+            get {
+                return ResourceManager.GetString("NewScheduleName", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a schedule name..
+        /// </summary>
+        internal static string Msg_EmptyScheduleName {
+            get {
+                return ResourceManager.GetString("Msg_EmptyScheduleName", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Select the multi-display group to export the schedule "{0}" for..
+        /// </summary>
+        internal static string Label_SelectMultiDisplayGroup_ExportSchedule_Format {
+            get {
+                return ResourceManager.GetString("Label_SelectMultiDisplayGroup_ExportSchedule_Format", resourceCulture);
+            }
+        }
     }
 }
