@@ -102,10 +102,11 @@ namespace AuthoringTool
         }
 
         /// <summary>
-        /// The multi-display groups whose layout fits the program.
+        /// The multi-display groups whose layout fits the program; every group for one without a
+        /// layout (the pass-through program), as SelectMultiDisplayGroupDialog does.
         /// </summary>
         public IEnumerable<MultiDisplayGroup> AvailableMultiGroups => IsMultiDisplayProgram
-            ? ProjectManager.GetDeviceManager().GetAllMultiDisplayGroups().Where(group => group.CheckLayout(Program.MultiDisplayInfo)).ToList()
+            ? ProjectManager.GetDeviceManager().GetAllMultiDisplayGroups().Where(group => Program.MultiDisplayInfo == null || group.CheckLayout(Program.MultiDisplayInfo)).ToList()
             : new List<MultiDisplayGroup>();
 
         public List<MultiDisplayGroup> MultiGroups
