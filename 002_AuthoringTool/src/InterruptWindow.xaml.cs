@@ -19,6 +19,7 @@ namespace AuthoringTool
         public event EventHandler<object> NextButtonClicked;
         public event EventHandler<object> CancelButtonClicked;
         public event EventHandler<object> ExportButtonClicked;
+        public event EventHandler<object> CalendarButtonClicked;
 
         private InterruptWindowModel ViewModel => DataContext as InterruptWindowModel;
 
@@ -113,6 +114,11 @@ namespace AuthoringTool
         private void ExportButton_Click(object sender, RoutedEventArgs e)
         {
             ExportButtonClicked?.Invoke(this, null);
+        }
+
+        private void CalendarButton_Click(object sender, RoutedEventArgs e)
+        {
+            CalendarButtonClicked?.Invoke(this, null);
         }
     }
 }

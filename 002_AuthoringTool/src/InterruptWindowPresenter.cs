@@ -64,6 +64,7 @@ namespace AuthoringTool
 			Window.NextButtonClicked += OnNextButtonClicked;
 			Window.CancelButtonClicked += OnCancelButtonClicked;
 			Window.ExportButtonClicked += OnExportButtonClicked;
+			Window.CalendarButtonClicked += OnCalendarButtonClicked;
 		}
 
 		private void RemoveWindowEvent()
@@ -72,6 +73,7 @@ namespace AuthoringTool
 			Window.NextButtonClicked -= OnNextButtonClicked;
 			Window.CancelButtonClicked -= OnCancelButtonClicked;
 			Window.ExportButtonClicked -= OnExportButtonClicked;
+			Window.CalendarButtonClicked -= OnCalendarButtonClicked;
 		}
 
 		private void ShowSelectProgram()
@@ -413,6 +415,16 @@ namespace AuthoringTool
 		private void OnExportButtonClicked(object sender, object data)
 		{
 			ExportButtonClicked();
+		}
+
+		/// <summary>
+		/// Shows the interrupts set on the chosen devices (or on the devices of the chosen groups),
+		/// where one can be cancelled.
+		/// </summary>
+		private void OnCalendarButtonClicked(object sender, object data)
+		{
+			var devices = ViewModel.MultiGroups?.Count > 0 ? ViewModel.MultiGroups.SelectMany(group => group.GetDevices()) : ViewModel.Devices;
+			new InterruptCalendarDialog().ShowDialog(Window, devices.ToArray());
 		}
 	}
 
