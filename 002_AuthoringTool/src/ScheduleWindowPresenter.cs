@@ -63,7 +63,6 @@ namespace AuthoringTool
             ViewModel.ProgramGroupSelectedIndex = 0;
 
             SetEvents();
-            ReloadScheduleList(() => ViewModel.ScheduleList.Count == 0 ? -1 : 0);
         }
 
         protected override bool OnWindowClosing(bool isTerminate = false)
@@ -95,6 +94,7 @@ namespace AuthoringTool
 
         private void SetEvents()
         {
+            Window.Loaded += OnWindowLoaded;
             Window.ScheduleSelectionChanged += OnScheduleSelectionChanged;
             Window.ProgramListDragMove += OnProgramListDragMove;
             Window.ProgramDropped += OnProgramDropped;
@@ -104,6 +104,7 @@ namespace AuthoringTool
 
         private void RemoveEvents()
         {
+            Window.Loaded -= OnWindowLoaded;
             Window.ScheduleSelectionChanged -= OnScheduleSelectionChanged;
             Window.ProgramListDragMove -= OnProgramListDragMove;
             Window.ProgramDropped -= OnProgramDropped;
@@ -648,6 +649,14 @@ namespace AuthoringTool
         private void OnDayButtonClicked(object param)
         {
             ClearDay(param as DateTimeTableModel);
+        }
+
+        /// <summary>
+        /// The list is loaded once the window is, so selecting the first schedule starts its edit.
+        /// </summary>
+        private void OnWindowLoaded(object sender, RoutedEventArgs e)
+        {
+            ReloadScheduleList(() => ViewModel.ScheduleList.Count == 0 ? -1 : 0);
         }
 
         private void OnScheduleSelectionChanged(object sender, object data)
