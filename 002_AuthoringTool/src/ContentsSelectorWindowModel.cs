@@ -9,12 +9,9 @@ namespace AuthoringTool
     /// Model of the selector setting window: the settings, the edited copy of the selected one
     /// (Setting) and the programs that can be dropped on its keys.
     /// </summary>
-    public class ContentsSelectorWindowModel : ViewModel
+    public class ContentsSelectorWindowModel : ProgramListModel
     {
         private bool _isUpdated;
-        private IEnumerable<ProgramGroup> _programGroupList;
-        private int _programGroupSelectedIndex = -1;
-        private List<Program> _programListBase;
         private SelectorSetting _selectedSetting;
         private SelectorSetting _setting;
         private List<SelectorSetting> _settingList;
@@ -26,54 +23,6 @@ namespace AuthoringTool
         public event EventHandler<object> SettingValueChanged;
 
         public bool IsUpdated { get { return _isUpdated; } set { SetValue(ref _isUpdated, value); } }
-
-        public IEnumerable<ProgramGroup> ProgramGroupList
-        {
-            get { return _programGroupList; }
-            set
-            {
-                if (SetValue(ref _programGroupList, value))
-                {
-                    OnPropertyChanged(nameof(ProgramList));
-                }
-            }
-        }
-
-        /// <summary>
-        /// Index 0 is the show-all entry.
-        /// </summary>
-        public int ProgramGroupSelectedIndex
-        {
-            get { return _programGroupSelectedIndex; }
-            set
-            {
-                if (SetValue(ref _programGroupSelectedIndex, value))
-                {
-                    OnPropertyChanged(nameof(ProgramList));
-                }
-            }
-        }
-
-        public List<Program> ProgramListBase
-        {
-            get { return _programListBase; }
-            set
-            {
-                if (SetValue(ref _programListBase, value))
-                {
-                    OnPropertyChanged(nameof(ProgramList));
-                }
-            }
-        }
-
-        public IEnumerable<Program> ProgramList
-        {
-            get
-            {
-                var group = ProgramGroupSelectedIndex > 0 ? ProgramGroupList?.ElementAtOrDefault(ProgramGroupSelectedIndex) : null;
-                return group == null ? ProgramListBase : ProgramListBase?.Where(program => group.GroupList.Contains(program.Id)).ToList();
-            }
-        }
 
         public SelectorSetting SelectedSetting { get { return _selectedSetting; } set { SetValue(ref _selectedSetting, value); } }
 

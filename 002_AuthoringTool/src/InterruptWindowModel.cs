@@ -10,7 +10,7 @@ namespace AuthoringTool
     /// (TimeLine), then the devices, or the multi-display groups for a multi-display program, to
     /// send it to.
     /// </summary>
-    public class InterruptWindowModel : ViewModel
+    public class InterruptWindowModel : ProgramListModel
     {
         private InterruptWindowStatus _status;
         private Program _program;
@@ -18,9 +18,6 @@ namespace AuthoringTool
         private List<Device> _devices = new List<Device>();
         private List<MultiDisplayGroup> _multiGroups;
         private string _headerText;
-        private List<Program> _programListBase;
-        private IEnumerable<ProgramGroup> _programGroupList;
-        private int _programGroupSelectedIndex;
         private DateTime _startDate;
         private int _startHours;
         private int _startMinutes;
@@ -35,11 +32,13 @@ namespace AuthoringTool
         public InterruptWindowModel()
         {
             var programManager = ProjectManager.GetProgramManager();
-            _programListBase = programManager.GetAllPrograms().ToList();
-            _programListBase.Add(programManager.GetProgram(PassThrough.PassThroughID));
+            var programs = programManager.GetAllPrograms().ToList();
+            programs.Add(programManager.GetProgram(PassThrough.PassThroughID));
+            ProgramListBase = programs;
             var groups = programManager.GetAllProgramGroups().OrderBy(group => group.Name).ToList();
             groups.Insert(0, ProgramManager.ShowAllGroup);
-            _programGroupList = groups;
+            ProgramGroupList = groups;
+            ProgramGroupSelectedIndex = 0;
 
             var start = DateTime.Now.Date.AddMinutes(((int)DateTime.Now.TimeOfDay.TotalMinutes / 10 + 1) * 10);
             var end = start.AddHours(1);
@@ -122,34 +121,6 @@ namespace AuthoringTool
         }
 
         public string HeaderText { get { return _headerText; } set { SetValue(ref _headerText, value); } }
-
-        public List<Program> ProgramListBase { get { return _programListBase; } }
-
-        public IEnumerable<ProgramGroup> ProgramGroupList { get { return _programGroupList; } }
-
-        /// <summary>
-        /// Index 0 is the show-all entry.
-        /// </summary>
-        public int ProgramGroupSelectedIndex
-        {
-            get { return _programGroupSelectedIndex; }
-            set
-            {
-                if (SetValue(ref _programGroupSelectedIndex, value))
-                {
-                    OnPropertyChanged(nameof(ProgramList));
-                }
-            }
-        }
-
-        public IEnumerable<Program> ProgramList
-        {
-            get
-            {
-                var group = ProgramGroupSelectedIndex > 0 ? ProgramGroupList.ElementAtOrDefault(ProgramGroupSelectedIndex) : null;
-                return group == null ? ProgramListBase : ProgramListBase.Where(program => group.GroupList.Contains(program.Id)).ToList();
-            }
-        }
 
         public DateTime StartDate { get { return _startDate; } set { if (SetValue(ref _startDate, value)) OnStateChanged(); } }
         public int StartHours { get { return _startHours; } set { if (SetValue(ref _startHours, value)) OnStateChanged(); } }

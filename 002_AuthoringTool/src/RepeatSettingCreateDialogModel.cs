@@ -9,7 +9,7 @@ namespace AuthoringTool
     /// Model of RepeatSettingCreateDialog: the setting's name, period and days, the programs that
     /// can be dropped on its day table, its timelines and the fields of the selected timeline.
     /// </summary>
-    public class RepeatSettingCreateDialogModel : ViewModel
+    public class RepeatSettingCreateDialogModel : ProgramListModel
     {
         public static int[] HourItems { get; } = Enumerable.Range(0, Define.DateHourMax).ToArray();
         public static int[] MinuteItems { get; } = Enumerable.Range(0, 60).ToArray();
@@ -35,11 +35,8 @@ namespace AuthoringTool
         private string _errorMessage;
         private string _tlErrorMessage;
         private string _settingName;
-        private List<Program> _programListBase;
         private List<Program> _programComboItems;
         private int _programSelectionIndex = -1;
-        private IEnumerable<ProgramGroup> _programGroupList;
-        private int _programGroupSelectedIndex = -1;
         private RepeatSetting _repeatSetting;
         private ScheduleModel _scheduleModel;
         private TimeLineModel _selectedTimeline;
@@ -70,57 +67,6 @@ namespace AuthoringTool
         public string ErrorMessage { get { return _errorMessage; } set { SetValue(ref _errorMessage, value); } }
         public string TLErrorMessage { get { return _tlErrorMessage; } set { SetValue(ref _tlErrorMessage, value); } }
         public string SettingName { get { return _settingName; } set { SetValue(ref _settingName, value); } }
-
-        /// <summary>
-        /// The programs the schedule can play; ProgramList is the part of them in the chosen group.
-        /// </summary>
-        public List<Program> ProgramListBase
-        {
-            get { return _programListBase; }
-            set
-            {
-                if (SetValue(ref _programListBase, value))
-                {
-                    OnPropertyChanged(nameof(ProgramList));
-                }
-            }
-        }
-
-        public IEnumerable<ProgramGroup> ProgramGroupList
-        {
-            get { return _programGroupList; }
-            set
-            {
-                if (SetValue(ref _programGroupList, value))
-                {
-                    OnPropertyChanged(nameof(ProgramList));
-                }
-            }
-        }
-
-        /// <summary>
-        /// Index 0 is the show-all entry.
-        /// </summary>
-        public int ProgramGroupSelectedIndex
-        {
-            get { return _programGroupSelectedIndex; }
-            set
-            {
-                if (SetValue(ref _programGroupSelectedIndex, value))
-                {
-                    OnPropertyChanged(nameof(ProgramList));
-                }
-            }
-        }
-
-        public IEnumerable<Program> ProgramList
-        {
-            get
-            {
-                var group = ProgramGroupSelectedIndex > 0 ? ProgramGroupList?.ElementAtOrDefault(ProgramGroupSelectedIndex) : null;
-                return group == null ? ProgramListBase : ProgramListBase?.Where(program => group.GroupList.Contains(program.Id)).ToList();
-            }
-        }
 
         public List<Program> ProgramComboItems { get { return _programComboItems; } set { SetValue(ref _programComboItems, value); } }
         public int ProgramSelectionIndex { get { return _programSelectionIndex; } set { SetValue(ref _programSelectionIndex, value); } }

@@ -10,7 +10,7 @@ namespace AuthoringTool
     /// with its week of date tables, the programs to drop on them and the fields of the selected
     /// timeline.
     /// </summary>
-    public class ScheduleWindowModel : ViewModel
+    public class ScheduleWindowModel : ProgramListModel
     {
         private List<Schedule> _scheduleList;
         private int _scheduleSelectedIndex = -1;
@@ -19,9 +19,6 @@ namespace AuthoringTool
         private bool _isUpdated;
         private DateTime _baseDate = DateTime.Now.Date;
         private List<DateTimeTableModel> _dayTables;
-        private List<Program> _programListBase;
-        private IEnumerable<ProgramGroup> _programGroupList;
-        private int _programGroupSelectedIndex = -1;
         private List<Program> _defaultProgramItems;
         private int _defaultProgramIndex = -1;
         private List<Program> _programComboItems;
@@ -51,57 +48,6 @@ namespace AuthoringTool
         public DateTime BaseDate { get { return _baseDate; } set { SetValue(ref _baseDate, value); } }
 
         public List<DateTimeTableModel> DayTables { get { return _dayTables; } set { SetValue(ref _dayTables, value); } }
-
-        public List<Program> ProgramListBase
-        {
-            get { return _programListBase; }
-            set
-            {
-                if (SetValue(ref _programListBase, value))
-                {
-                    OnPropertyChanged(nameof(ProgramList));
-                }
-            }
-        }
-
-        public IEnumerable<ProgramGroup> ProgramGroupList
-        {
-            get { return _programGroupList; }
-            set
-            {
-                if (SetValue(ref _programGroupList, value))
-                {
-                    OnPropertyChanged(nameof(ProgramList));
-                }
-            }
-        }
-
-        /// <summary>
-        /// Index 0 is the show-all entry.
-        /// </summary>
-        public int ProgramGroupSelectedIndex
-        {
-            get { return _programGroupSelectedIndex; }
-            set
-            {
-                if (SetValue(ref _programGroupSelectedIndex, value))
-                {
-                    OnPropertyChanged(nameof(ProgramList));
-                }
-            }
-        }
-
-        /// <summary>
-        /// The programs of the chosen group that the schedule can play; they are dragged onto a day.
-        /// </summary>
-        public IEnumerable<Program> ProgramList
-        {
-            get
-            {
-                var group = ProgramGroupSelectedIndex > 0 ? ProgramGroupList?.ElementAtOrDefault(ProgramGroupSelectedIndex) : null;
-                return group == null ? ProgramListBase : ProgramListBase?.Where(program => group.GroupList.Contains(program.Id)).ToList();
-            }
-        }
 
         /// <summary>
         /// "None" first, then the programs the schedule can play.
