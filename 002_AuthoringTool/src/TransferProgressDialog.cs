@@ -327,8 +327,8 @@ namespace AuthoringTool
             }).Result;
             if (string.IsNullOrEmpty(errorMessage))
             {
-                // 全端末の完了報告を待つ
-                while (!completeMap.All(kv => kv.Value))
+                // 全端末の完了報告を待つ (a polling error ends the wait, or it would never end)
+                while (error == null && !completeMap.All(kv => kv.Value))
                 {
                     var result = Task.Delay(3000).ContinueWith(t => mediator.PollingAsync().Result).Result;
                     switch (result)
