@@ -158,6 +158,16 @@ namespace AuthoringTool
             return timelinex;
         }
 
+        /// <summary>
+        /// The view's table hands on its Loaded and SizeChanged, so its timelines are drawn once
+        /// it is loaded and follow its width (RootWidth).
+        /// </summary>
+        public void SetView(FrameworkElement table)
+        {
+            table.Loaded += ControlLoaded;
+            table.SizeChanged += ControlSizeChanged;
+        }
+
         private void ControlLoaded(object sender, System.Windows.RoutedEventArgs e)
         {
             this.CreateTimeLineImages();

@@ -49,6 +49,11 @@ namespace AuthoringTool
         public InterruptSettingType Type { get; set; }
         public string UserName { get; set; }
         public string ScheduleFilePath { get; set; }
-        public bool IsValidate { get; set; }
+
+        /// <summary>
+        /// An interrupt in force: one that was set, not a cancel entry. The interrupt calendar shows
+        /// only these.
+        /// </summary>
+        public bool IsValidate => Type == InterruptSettingType.Set;
     }
 }

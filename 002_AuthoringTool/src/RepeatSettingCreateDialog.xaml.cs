@@ -26,6 +26,7 @@ namespace AuthoringTool
 
             _table = new DateTimeTablePresenter();
             TimeTable.ItemsSource = _table.ViewModel.TimeLineImageList;
+            _table.SetView(TimeTable);
 
             // The presenter loads an edited setting's timelines in its constructor, so the table
             // is drawn once after the model is followed.
@@ -65,10 +66,13 @@ namespace AuthoringTool
             }
         }
 
+        /// <summary>
+        /// Runs before the table presenter's own SizeChanged handler (SetView), which lays the
+        /// timelines out again at this width.
+        /// </summary>
         private void TimeTable_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             _table.ViewModel.RootWidth = TimeTable.ActualWidth;
-            _table.ResetImageWidth();
         }
 
         private void TimeTable_Drop(object sender, DragEventArgs e)

@@ -746,7 +746,7 @@ namespace AuthoringTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Create an interrupt.
+        ///   Looks up a localized string similar to Reading the interrupts set on the devices....
         /// </summary>
         internal static string Label_CreatHPCalendar {
             get {
@@ -2654,7 +2654,7 @@ namespace AuthoringTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Create interrupt.
+        ///   Looks up a localized string similar to Interrupt calendar.
         /// </summary>
         internal static string Title_CreateHPCalendar {
             get {
