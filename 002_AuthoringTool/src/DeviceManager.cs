@@ -102,24 +102,7 @@ namespace AuthoringTool
         /// </summary>
         public Task<bool?> SaveAsync()
         {
-            var mediator = ServiceMediator.Mediator;
-            var xmlData = GetDevicesXml();
-            return Task.Run(() =>
-            {
-                if (!XmlHelper.Serialize(xmlData, out byte[] data))
-                {
-                    return false;
-                }
-                switch (mediator.SaveProjectAsync(ProjectFileType.Devices, data).Result)
-                {
-                    case ServiceMediator.PipeResultCode.Success:
-                        return true;
-                    case ServiceMediator.PipeResultCode.Failed:
-                        return false;
-                    default:
-                        return (bool?)null;
-                }
-            });
+            return ServiceMediator.Mediator.SaveProjectXmlAsync(ProjectFileType.Devices, GetDevicesXml());
         }
 
         public DevicesXml GetDevicesXml()

@@ -54,24 +54,7 @@ namespace AuthoringTool
         /// </summary>
         public Task<bool?> SaveAsync()
         {
-            var mediator = ServiceMediator.Mediator;
-            var xmlData = GetSchedulesXml();
-            return Task.Run(() =>
-            {
-                if (!XmlHelper.Serialize(xmlData, out byte[] data))
-                {
-                    return false;
-                }
-                switch (mediator.SaveProjectAsync(ProjectFileType.Schedules, data).Result)
-                {
-                    case ServiceMediator.PipeResultCode.Success:
-                        return true;
-                    case ServiceMediator.PipeResultCode.Failed:
-                        return false;
-                    default:
-                        return (bool?)null;
-                }
-            });
+            return ServiceMediator.Mediator.SaveProjectXmlAsync(ProjectFileType.Schedules, GetSchedulesXml());
         }
 
         public IEnumerable<Schedule> GetAllSchedules()

@@ -279,6 +279,30 @@ namespace AuthoringTool
         {
             return RequestPipeAsync(PipeCommon, new SaveProjectRequest(fileType, projectData), null, token);
         }
+
+        /// <summary>
+        /// Serializes a project file and saves it: true on success, false when serialization or the
+        /// save fails, null on a communication error.
+        /// </summary>
+        public Task<bool?> SaveProjectXmlAsync<T>(ProjectFileType fileType, T xmlData)
+        {
+            return Task.Run(() =>
+            {
+                if (!Garlatix.XmlHelper.Serialize(xmlData, out byte[] data))
+                {
+                    return false;
+                }
+                switch (SaveProjectAsync(fileType, data).Result)
+                {
+                    case PipeResultCode.Success:
+                        return true;
+                    case PipeResultCode.Failed:
+                        return false;
+                    default:
+                        return (bool?)null;
+                }
+            });
+        }
         public Task<PipeResultCode> BackupProjectAsync(CancellationToken token = default)
         {
             return RequestPipeAsync(PipeCommon, new BackupProjectRequest(), null, token);
