@@ -140,9 +140,6 @@ namespace AuthoringTool
                 case "Add":
                     AddLayer();
                     break;
-                case "Remove":
-                    RemoveLayer();
-                    break;
             }
         }
 
@@ -152,9 +149,6 @@ namespace AuthoringTool
             {
                 case "Add":
                     return ProgramModel != null && ProgramModel.GetLayerModels().Count < LayerManager.LAYER_MAX;
-                case "Remove":
-                    var layer = ProgramModel?.GetSelectedLayer();
-                    return layer != null && layer != ProgramModel.GetAudioLayer();
                 default:
                     return false;
             }

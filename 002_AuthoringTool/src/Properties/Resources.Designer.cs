@@ -1169,7 +1169,7 @@ namespace AuthoringTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The settings were changed. Save them?.
+        ///   Looks up a localized string similar to The settings were changed and are not saved. Go on without saving?.
         /// </summary>
         internal static string Msg_ConfirmSettingChanged {
             get {
@@ -2168,7 +2168,7 @@ namespace AuthoringTool.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Set the interrupt? Program: {0} From {1} to {2}.
+        ///   Looks up a localized string similar to Interrupt set. Program: {0} From {1} to {2}.
         /// </summary>
         internal static string Msg_SetInterrupt {
             get {
