@@ -75,7 +75,7 @@ namespace SignageDevice
                     var folder = query("D") == null ? Storage : PathOf("D");
                     var entries = new DirectoryInfo(folder).EnumerateFileSystemInfos("*", query("S") == "True" ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly)
                         .Where(entry => query("H") == "True" || !entry.Name.StartsWith("."))
-                        .Select(entry => string.Join("\t", entry is DirectoryInfo ? "D" : "F", Path.GetRelativePath(Storage, entry.FullName).Replace('\\', '/'),
+                        .Select(entry => string.Join("\t", entry is DirectoryInfo ? "D" : "F", Path.GetRelativePath(folder, entry.FullName).Replace('\\', '/'),
                             (entry as FileInfo)?.Length ?? 0, entry.LastWriteTime.ToString("yyyy-MM-ddTHH:mm:ss"), 0) + "\r\n");
                     return Ok(string.Concat(entries));
                 case "GetFile":

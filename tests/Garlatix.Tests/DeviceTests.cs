@@ -63,13 +63,13 @@ namespace Garlatix.Tests
 
             var all = _service.GetFileListAsync(Ip, Password, new ParameterBuilder.GetFiLeList { DirectoryPath = "list", SubDirectory = true }).Result;
             Assert.Equal(SxftcResultCode.OK, all.ResultCode);
-            var clip = Assert.Single(all.FileList, item => item.Name == "list/media/clip.bin");
+            var clip = Assert.Single(all.FileList, item => item.Name == "media/clip.bin");
             Assert.Equal(42, clip.Size);
             Assert.False(clip.IsDirectory);
-            Assert.True(all.FileList.Single(item => item.Name == "list/media").IsDirectory);
+            Assert.True(all.FileList.Single(item => item.Name == "media").IsDirectory);
 
             var top = _service.GetFileListAsync(Ip, Password, new ParameterBuilder.GetFiLeList { DirectoryPath = "list", SubDirectory = false }).Result;
-            Assert.Equal(new[] { "list/media" }, top.FileList.Select(item => item.Name));
+            Assert.Equal(new[] { "media" }, top.FileList.Select(item => item.Name));
         }
 
         [Fact]
@@ -95,6 +95,13 @@ namespace Garlatix.Tests
             Assert.Equal(new long[] { 512 << 10, 3 << 19, 3 << 20 }, progress.Select(step => step.Item1));
             Assert.All(progress, step => Assert.Equal(data.Length, step.Item2));
             Assert.Equal(data, File.ReadAllBytes(OnDevice("media/sent.bin")));
+
+            // Past 32 MiB the blocks would grow beyond what Mono's client sends in time.
+            var large = RandomBytes(64 << 20);
+            File.WriteAllBytes(source, large);
+            Assert.Equal(SxftcResultCode.OK, _service.SendFileAsync(Ip, Password, source, "media/large.bin").Result.ResultCode);
+            Assert.True(large.SequenceEqual(File.ReadAllBytes(OnDevice("media/large.bin"))));
+            File.Delete(OnDevice("media/large.bin"));
         }
 
         [Fact]

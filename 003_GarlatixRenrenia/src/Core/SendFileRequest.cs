@@ -22,8 +22,10 @@ namespace Garlatix.Renrenia.Core
 
         /// <summary>
         /// データ転送する最大単位(二倍の場合にでも[BlockSize <= MaximumTransferBlockLength * 2])
+        /// Elsewhere than Windows (Mono) 8 MiB: Mono's HttpClient over TLS takes time that grows
+        /// with the square of a body's size before it sends any of it.
         /// </summary>
-        private const long MaximumTransferBlockLength = 128 << 20;
+        private static readonly long MaximumTransferBlockLength = Environment.OSVersion.Platform == PlatformID.Win32NT ? 128 << 20 : 8 << 20;
 
         /// <summary>
         /// データ転送する既定の単位
@@ -95,7 +97,7 @@ namespace Garlatix.Renrenia.Core
         {
             var milli = TimerThreshold;
             // Decides from the current _blockSize field; the argument is only returned when the
-            // size stays the same. Below 45 s the block doubles up to the 128 MiB limit, above 90
+            // size stays the same. Below 45 s the block doubles up to its limit, above 90
             // s it halves down to 64 KiB.
             if (_observer.ElapsedMilliseconds < (milli >> 2) &&
                 _blockSize < MaximumTransferBlockLength)
