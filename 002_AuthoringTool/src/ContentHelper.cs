@@ -301,11 +301,11 @@ namespace AuthoringTool
         }
 
         /// <summary>
-        /// A multi-display program plays videos and pictures only.
+        /// A multi-display program takes audio files only (ProgramWindowPresenter.AddSourceFile).
         /// </summary>
         public static string GetContentOpenDialogFilter_MultiProgram()
         {
-            return CreateFilter(Resources.FileFilter_Content, Settings.Default.RegexVideoFile, Settings.Default.RegexPictureFile);
+            return CreateFilter(Resources.FileFilter_Content, Settings.Default.RegexAudioFile);
         }
 
         /// <summary>
@@ -314,6 +314,11 @@ namespace AuthoringTool
         public static string GetContentSplitOpenDialogFilter()
         {
             return CreateFilter(Resources.FileFilter_Content, @"\.(mp4)$", Settings.Default.RegexPictureFile);
+        }
+
+        public static string GetPictureOpenDialogFilter()
+        {
+            return CreateFilter(Resources.FileFilter_Content, Settings.Default.RegexPictureFile);
         }
 
         public static string GetWebOpenDialogFilter()

@@ -221,6 +221,11 @@ namespace AuthoringTool
         {
             return _maps.Collection.ToList();
         }
+
+        public void AddMap(Map map)
+        {
+            _maps.Add(map);
+        }
         #endregion
 
         #region device groups

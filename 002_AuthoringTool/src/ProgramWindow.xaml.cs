@@ -159,9 +159,10 @@ namespace AuthoringTool
 
         private void SourceList_Drop(object sender, DragEventArgs e)
         {
+            // Web contents are left out as by the Add button; they are added through the web contents dialog.
             if (e.Data.GetData(DataFormats.FileDrop) is string[] paths)
             {
-                ContentsDroped?.Invoke(this, paths);
+                ContentsDroped?.Invoke(this, paths.Where(path => !IsWebContent(path)).ToArray());
             }
         }
     }

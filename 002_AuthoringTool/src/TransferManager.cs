@@ -16,7 +16,7 @@ namespace AuthoringTool
     {
         #region Member fields
 
-        private DeviceManager _manager = null;
+        private DeviceManager _manager => ProjectManager.GetDeviceManager();
         private SxftcService _service = null;
         private ServiceMediator _mediator = null;
         private static TransferManager _instance = null;
@@ -31,7 +31,6 @@ namespace AuthoringTool
 
         private TransferManager()
         {
-            this._manager = ProjectManager.GetDeviceManager();
             this._mediator = ServiceMediator.Mediator;
 
             // The constructor subscribes to mediator transfer updates for the lifetime of the

@@ -1,5 +1,6 @@
 using Garlatix;
 using System.Collections.Generic;
+using System.Windows.Input;
 
 namespace AuthoringTool
 {
@@ -13,6 +14,8 @@ namespace AuthoringTool
         private int _selectedMapIndex = -1;
         private List<MapDeviceItem> _mapDevices;
         private List<DeviceListItem> _deviceList;
+
+        public ICommand AddMapButton { get; set; }
 
         public List<MapItemModel> MapList
         {

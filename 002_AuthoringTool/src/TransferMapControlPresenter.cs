@@ -1,6 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows;
+using Garlatix;
+using Microsoft.Win32;
 
 namespace AuthoringTool
 {
@@ -23,7 +26,8 @@ namespace AuthoringTool
             _deviceList = deviceList;
             _viewModel = new TransferMapControlModel
             {
-                MapList = ProjectManager.Instance.DeviceManager.GetAllMaps().Select(map => new MapItemModel(map)).ToList()
+                MapList = ProjectManager.Instance.DeviceManager.GetAllMaps().Select(map => new MapItemModel(map)).ToList(),
+                AddMapButton = new RelayCommand(o => OnAddMapButtonClicked())
             };
             _viewModel.PropertyChanged += (s, e) =>
             {
@@ -57,6 +61,25 @@ namespace AuthoringTool
                 .Where(pair => pair.item != null)
                 .Select(pair => new MapDeviceItem(pair.item, pair.mapDevice))
                 .ToList();
+        }
+
+        /// <summary>
+        /// A picked image becomes a new map named after its file, saved with the devices.
+        /// </summary>
+        private void OnAddMapButtonClicked()
+        {
+            var dialog = new OpenFileDialog { Filter = ContentHelper.GetPictureOpenDialogFilter() };
+            if (dialog.ShowDialog(Owner) != true)
+            {
+                return;
+            }
+
+            var map = new Map { Name = Path.GetFileNameWithoutExtension(dialog.FileName), FilePath = dialog.FileName };
+            ProjectManager.GetDeviceManager().AddMap(map);
+            MarqueeDialog.Show(Owner, Properties.Resources.Msg_OnSaving, Properties.Resources.Title_SavingProject,
+                marquee => ProjectManager.GetDeviceManager().SaveAsync().Wait());
+            _viewModel.MapList = ProjectManager.GetDeviceManager().GetAllMaps().Select(item => new MapItemModel(item)).ToList();
+            Control.MapListUpdated(map.Name);
         }
 
         private void OnDeviceDropped(object sender, MapDevice mapDevice)

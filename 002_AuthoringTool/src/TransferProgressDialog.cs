@@ -883,8 +883,8 @@ namespace AuthoringTool
                             // Any existing slot matched by this test rejects the whole transfer,
                             // naming the first conflicting player, before anything is built or
                             // sent.
-                            if (schedule.ScheduleInfo.ScheduleList.Any(tag => (tag.End < timeLine.StartTime && tag.End > timeLine.EndTime) ||
-                                                                              (tag.Start < timeLine.StartTime && tag.Start > timeLine.EndTime) ||
+                            if (schedule.ScheduleInfo.ScheduleList.Any(tag => (tag.End > timeLine.StartTime && tag.End < timeLine.EndTime) ||
+                                                                              (tag.Start > timeLine.StartTime && tag.Start < timeLine.EndTime) ||
                                                                               (tag.End > DateTime.Now.AddDays(-1) && string.Compare(tag.Start.ToShortDateString(), timeLine.StartTime.ToShortDateString()) == 0)))
                             {
                                 return string.Format(Properties.Resources.Msg_DuplicatedInterrupt, device.Name);
