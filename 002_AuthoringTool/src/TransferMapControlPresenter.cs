@@ -26,7 +26,7 @@ namespace AuthoringTool
             _deviceList = deviceList;
             _viewModel = new TransferMapControlModel
             {
-                MapList = ProjectManager.Instance.DeviceManager.GetAllMaps().Select(map => new MapItemModel(map)).ToList(),
+                MapList = CreateMapList(),
                 AddMapButton = new RelayCommand(o => OnAddMapButtonClicked())
             };
             _viewModel.PropertyChanged += (s, e) =>
@@ -74,12 +74,18 @@ namespace AuthoringTool
                 return;
             }
 
+            var manager = ProjectManager.GetDeviceManager();
             var map = new Map { Name = Path.GetFileNameWithoutExtension(dialog.FileName), FilePath = dialog.FileName };
-            ProjectManager.GetDeviceManager().AddMap(map);
+            manager.AddMap(map);
             MarqueeDialog.Show(Owner, Properties.Resources.Msg_OnSaving, Properties.Resources.Title_SavingProject,
-                marquee => ProjectManager.GetDeviceManager().SaveAsync().Wait());
-            _viewModel.MapList = ProjectManager.GetDeviceManager().GetAllMaps().Select(item => new MapItemModel(item)).ToList();
+                marquee => manager.SaveAsync().Wait());
+            _viewModel.MapList = CreateMapList();
             Control.MapListUpdated(map.Name);
+        }
+
+        private static List<MapItemModel> CreateMapList()
+        {
+            return ProjectManager.GetDeviceManager().GetAllMaps().Select(map => new MapItemModel(map)).ToList();
         }
 
         private void OnDeviceDropped(object sender, MapDevice mapDevice)
