@@ -213,16 +213,27 @@ namespace Garlatix.Tests
         }
 
         [Fact]
-        public void TheUserListIsSavedObfuscatedAndLoadedBack()
+        public void TheUserListIsSavedObfuscatedAndLoadedBackAndAFailedWriteAnswersFailed()
         {
             var users = Encoding.UTF8.GetBytes($"<Users><User Name=\"{Guid.NewGuid()}\"/></Users>");
+            var file = Path.Combine(ServiceCore.ProgramDataPath, "EA54A6F0-881C-46C9-8CA7-0DE21F757013.dat");
+            File.Delete(file);
+            Directory.CreateDirectory(file);
+            try
+            {
+                Assert.Equal(Failed, Send(CommandId.SaveUserList, users).Result);
+            }
+            finally
+            {
+                Directory.Delete(file);
+            }
 
             Assert.Equal(Success, Send(CommandId.SaveUserList, users).Result);
 
             var (result, data) = Send(CommandId.GetUserList);
             Assert.Equal(Success, result);
             Assert.Equal(users, data);
-            Assert.NotEqual(users, File.ReadAllBytes(Path.Combine(ServiceCore.ProgramDataPath, "EA54A6F0-881C-46C9-8CA7-0DE21F757013.dat")));
+            Assert.NotEqual(users, File.ReadAllBytes(file));
         }
 
         [Fact]

@@ -83,6 +83,7 @@ namespace Garlatix.AuthoringService.Data
             {
                 Console.WriteLine(e.Message);
                 Console.WriteLine(e.StackTrace);
+                return false;
             }
 
             return true;
