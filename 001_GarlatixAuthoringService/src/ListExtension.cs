@@ -16,12 +16,15 @@ namespace Garlatix.AuthoringService
 		/// </summary>
 		public static bool TryDequeue<T>(this SynchronizedCollection<T> collection, out T item)
 		{
-			item = collection.FirstOrDefault();
-			if (item != null)
+			lock (collection.SyncRoot)
 			{
-				// Remove drops the first equal item, which is the one just read.
-				collection.Remove(item);
-				return true;
+				item = collection.FirstOrDefault();
+				if (item != null)
+				{
+					// Remove drops the first equal item, which is the one just read.
+					collection.Remove(item);
+					return true;
+				}
 			}
 			return false;
 		}
