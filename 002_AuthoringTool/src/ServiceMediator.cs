@@ -348,9 +348,9 @@ namespace AuthoringTool
                     {
                         // The view exists only for the length of the callback, so the callback
                         // must finish reading before it returns and must not keep the stream.
-                        using (var file = MemoryMappedFile.OpenExisting(readLogResponse.MemoryName))
+                        using (var file = MemoryMappedFile.OpenExisting(readLogResponse.MemoryName, MemoryMappedFileRights.Read))
                         {
-                            using (var stream = file.CreateViewStream())
+                            using (var stream = file.CreateViewStream(0, 0, MemoryMappedFileAccess.Read))
                             {
                                 onReaderGot?.Invoke(stream);
                             }

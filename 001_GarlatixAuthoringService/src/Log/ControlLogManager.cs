@@ -204,7 +204,7 @@ namespace Garlatix.AuthoringService.Log
                 {
                     var sec = new MemoryMappedFileSecurity();
                     sec.AddAccessRule(new AccessRule<MemoryMappedFileRights>("everyone",
-                        MemoryMappedFileRights.FullControl, AccessControlType.Allow));
+                        MemoryMappedFileRights.Read, AccessControlType.Allow));
 
                     map.SetAccessControl(sec);
                 }
