@@ -230,7 +230,7 @@ namespace Garlatix.AuthoringService.Log
                 }
                 catch (Exception ex)
                 {
-                    WriteDebug(ex.Message);
+                    Debug.WriteLine(ex.Message);
 
                     Console.WriteLine($"{DateTime.Now} {ex.Message}");
 
