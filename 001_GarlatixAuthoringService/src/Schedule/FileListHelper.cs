@@ -93,7 +93,7 @@ namespace Garlatix.AuthoringService.Schedule
                         {
                             // Keeps the path relative to the directory; the +1 skips the separator
                             // that follows it, e.g. "C:\a" and "C:\a\b\c.txt" give "b\c.txt".
-                            var sourcePath = file.Substring(tag.SourcePath.Length + 1);
+                            var sourcePath = file.Substring(tag.SourcePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length + 1);
                             // Destination paths use forward slashes whatever separator the local
                             // path used.
                             var destPath = Path.Combine(tag.DestPath, sourcePath).Replace('\\', '/');
