@@ -84,8 +84,8 @@ namespace Garlatix.AuthoringService.Schedule
 
         /// <summary>
         /// Returns null unless the source is .bmp and the destination .png, case-insensitive; the
-        /// caller then sends the source as is. An existing PNG of the same file name in the program
-        /// data folder is reused without converting again.
+        /// caller then sends the source as is. The PNG is written to the program data folder,
+        /// replacing an older file of the same name; a name already used in this job gets a unique prefix.
         /// </summary>
         private string ConvertBmpToPng(string sourcePath, string destPath)
         {
@@ -95,9 +95,14 @@ namespace Garlatix.AuthoringService.Schedule
                 return null;
             }
             var pngPath = Path.Combine(ServiceCore.ProgramDataPath, Path.GetFileName(destPath));
+            if (_pngTable.ContainsValue(pngPath))
+            {
+                pngPath = Path.Combine(ServiceCore.ProgramDataPath,
+                    Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(destPath));
+            }
             if (File.Exists(pngPath))
             {
-                return pngPath;
+                File.Delete(pngPath);
             }
 
             var bmp = new System.Drawing.Bitmap(sourcePath);
