@@ -148,14 +148,18 @@ namespace AuthoringTool
 
             _collection.Clear();
 
-            // A communication error shows a message but does not stop the method; the flag is
+            // A communication error or failed request shows a message, unless the dialog is already
+            // closed, but does not stop the method; the flag is
             // still cleared after the delay, so the search can be retried.
             await ServiceMediator.Mediator.RequestSearchAsync().ContinueWith(t =>
             {
-                if (t.Result == ServiceMediator.PipeResultCode.CommunicationError)
+                if (t.Status != TaskStatus.RanToCompletion || t.Result == ServiceMediator.PipeResultCode.CommunicationError)
                 {
-                    _dialog.Dispatcher.Invoke(() =>
+                    var dialog = _dialog;
+                    if (dialog == null) { return; }
+                    dialog.Dispatcher.Invoke(() =>
                     {
+                        if (_dialog == null) { return; }
                         MessageBoxHelper.ShowError(_dialog, AuthoringTool.Properties.Resources.Msg_ServiceCommunicationError);
                     });
                     return;
