@@ -129,6 +129,10 @@ namespace AuthoringTool
                     // e.g. NextId 5 gives this item id 5 and leaves NextId at 6; ids are never
                     // reused after removal, and an item added with a preset id does not advance
                     // NextId.
+                    while (Collection.Contains(NextId))
+                    {
+                        NextId++;
+                    }
                     item.Id = NextId++;
                 }
 
