@@ -88,6 +88,8 @@ namespace AuthoringTool
         {
             foreach (SourceFile file in _sourecFiles)
             {
+                try
+                {
                 if (!FileChecker.SourceFileExistsCheck(file))
                 {
                     file.Status = SourceFileStatus.NotFound;
@@ -119,6 +121,11 @@ namespace AuthoringTool
                             }
                         }
                     }
+                }
+                }
+                catch (System.Exception)
+                {
+                    file.Status = SourceFileStatus.InvalidFile;
                 }
 
                 // Controls belong to the UI thread. Invoke blocks the worker, so the bar is never
