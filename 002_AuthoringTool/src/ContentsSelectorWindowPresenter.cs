@@ -50,15 +50,15 @@ namespace AuthoringTool
         /// <returns>保存が成功したかどうか</returns>
         private bool SaveProject(bool isTerminate = false)
         {
-            // Stays null when the dialog's work never assigns it, which is read below as a failed
-            // save; the Boolean from SaveAsync itself is not checked.
+            // Stays null when the dialog's work never assigns it; null or a false result from
+            // SaveAsync is read below as a failed save.
             bool? saveResult = null;
             MarqueeDialog.Show(Window, Properties.Resources.Msg_OnSaving, 
                 Properties.Resources.Title_SavingProject, dialog =>
                 {
                     saveResult = _settingManager.SaveAsync().Result;
                 });
-            if (!saveResult.HasValue)
+            if (saveResult != true)
             {
                 // While the application is terminating, the user may confirm the warning to close
                 // anyway instead of aborting.
@@ -289,7 +289,7 @@ namespace AuthoringTool
             }
 
             long ID = _baseSetting.Id;
-            // When the update fails, the method still returns true and leaves IsUpdated set.
+            // When the update fails, the method returns false and leaves IsUpdated set.
             if (_settingManager.UpdateSetting(ViewModel.Setting, orgName))
             {
                 IsUpdated = false;
@@ -317,8 +317,9 @@ namespace AuthoringTool
                     }
                     return index;
                 });
+                return true;
             }
-            return true;
+            return false;
         }
 
         private bool Undo(bool askUndo)
@@ -389,7 +390,7 @@ namespace AuthoringTool
                 // Marshals back to the UI thread to close the marquee and show the result.
                 Window.Dispatcher.Invoke(() =>
                 {
-                    string resultMessage = task.Result;
+                    string resultMessage = task.IsFaulted ? task.Exception.GetBaseException().Message : task.Result;
 
                     marquee.Close();
                     if (String.IsNullOrEmpty(resultMessage))

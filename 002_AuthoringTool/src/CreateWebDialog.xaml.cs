@@ -164,7 +164,7 @@ namespace AuthoringTool
                     saveResult = manager.SaveAsync().Result;
                 });
             // 保存に失敗したらエラー
-            if (!saveResult.HasValue)
+            if (saveResult != true)
             {
                 MessageBoxHelper.ShowError(Owner, Properties.Resources.Msg_ServiceCommunicationError);
                 return;
@@ -262,7 +262,7 @@ namespace AuthoringTool
                         saveResult = sourceManager.SaveAsync().Result;
                     });
                     // 保存に失敗したらエラー
-                    if (!saveResult.HasValue)
+                    if (saveResult != true)
                     {
                         MessageBoxHelper.ShowError(Owner, Properties.Resources.Msg_ServiceCommunicationError);
                         return;

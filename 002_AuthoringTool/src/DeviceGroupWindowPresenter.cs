@@ -45,15 +45,15 @@ namespace AuthoringTool
             settings.DeviceGroupWidth = Window.Width;
             settings.DeviceGroupHeight = Window.Height;
 
-            // A null result is treated as a communication failure; any non-null value, true or
-            // false, lets the close go ahead.
+            // A null or false result is treated as a communication failure; only true lets the
+            // close go ahead.
             bool? saveResult = null;
             MarqueeDialog.Show(
                 Window,
                 Properties.Resources.Msg_OnSaving,
                 Properties.Resources.Title_SavingProject,
                 dialog => saveResult = _manager.SaveAsync().Result);
-            if (!saveResult.HasValue)
+            if (saveResult != true)
             {
                 // When the application is terminating, the user's answer to the warning decides
                 // whether closing continues without a successful save.

@@ -53,7 +53,7 @@ namespace AuthoringTool
                 Properties.Resources.Msg_OnSaving,
                 Properties.Resources.Title_SavingProject,
                 dialog => saveResult = _manager.SaveAsync().Result);
-            if (!saveResult.HasValue)
+            if (saveResult != true)
             {
                 if (isTerminate)
                 {

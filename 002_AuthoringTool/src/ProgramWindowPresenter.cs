@@ -147,8 +147,8 @@ namespace AuthoringTool
 
         private bool SaveProjects(bool program, bool sourceFile, bool schedule, bool isTerminate = false)
         {
-            // Null from any save step means a service call failed and stops the later steps; false
-            // also stops them but is not reported below, so the method still returns true.
+            // Null or false from any save step means a service call failed, stops the later steps
+            // and is reported below.
             bool? saveResult = true;
             // The saves run inside the marquee dialog's callback and block on each task's Result,
             // so they complete in order: programs, then source files, then schedules, then
@@ -177,7 +177,7 @@ namespace AuthoringTool
             });
             // On termination the user may choose to close despite the failed save; otherwise the
             // close is refused after the error message.
-            if (saveResult == null)
+            if (saveResult != true)
             {
                 if (isTerminate)
                 {
@@ -391,7 +391,7 @@ namespace AuthoringTool
 
                 // Source files are saved once after the whole batch, not after each file.
                 var saveResult = _sourceManager.SaveAsync().Result;
-                if (saveResult == null)
+                if (saveResult != true)
                 {
                     dialog.Dispatcher.Invoke(() =>
                     {
@@ -779,8 +779,9 @@ namespace AuthoringTool
 
                     return index;
                 });
+                return true;
             }
-            return true;
+            return false;
         }
 
         private bool Undo(bool askUndo)

@@ -71,7 +71,7 @@ namespace AuthoringTool
             }).ContinueWith(task => Dispatcher.Invoke(() =>
             {
                 SetRunning(false);
-                if (task.Result)
+                if (task.Status == TaskStatus.RanToCompletion && task.Result)
                 {
                     MessageBoxHelper.ShowInformation(this, Properties.Resources.Export_Success);
                     Close();

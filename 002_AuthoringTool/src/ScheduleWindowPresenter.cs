@@ -116,7 +116,7 @@ namespace AuthoringTool
         #region Schedules
 
         /// <summary>
-        /// Saves the schedules through the service; null from the save is a communication error.
+        /// Saves the schedules through the service; null or false from the save is a communication error.
         /// </summary>
         private bool SaveProject(bool isTerminate = false)
         {
@@ -125,7 +125,7 @@ namespace AuthoringTool
             {
                 saveResult = _scheduleManager.SaveAsync().Result;
             });
-            if (!saveResult.HasValue)
+            if (saveResult != true)
             {
                 if (isTerminate)
                 {
@@ -275,8 +275,9 @@ namespace AuthoringTool
                     SaveProject();
                 }
                 ReloadScheduleList(() => IndexOfSchedule(id));
+                return true;
             }
-            return true;
+            return false;
         }
 
         private bool Undo(bool askUndo)
@@ -383,13 +384,14 @@ namespace AuthoringTool
                 Window.Dispatcher.Invoke(() =>
                 {
                     marquee.Close();
-                    if (string.IsNullOrEmpty(task.Result))
+                    string resultMessage = task.IsFaulted ? task.Exception.GetBaseException().Message : task.Result;
+                    if (string.IsNullOrEmpty(resultMessage))
                     {
                         MessageBoxHelper.ShowInformation(Window, Properties.Resources.Export_Success);
                     }
                     else
                     {
-                        MessageBoxHelper.ShowError(Window, task.Result);
+                        MessageBoxHelper.ShowError(Window, resultMessage);
                     }
                 });
             });

@@ -329,9 +329,9 @@ namespace AuthoringTool
                             manager.SaveAsync().Result;
                     });
 
-                    // A null result means the save did not produce an answer. A false result still
-                    // counts as success here.
-                    if (saveResult == null)
+                    // A null result means the save did not produce an answer; a false result is a
+                    // failed save.
+                    if (saveResult != true)
                     {
                         MessageBoxHelper.ShowError(Owner, Resources.Msg_ServiceCommunicationError);
                         return false;
@@ -377,7 +377,7 @@ namespace AuthoringTool
                         manager.SaveAsync().Result;
                 });
 
-                if (saveResult == null)
+                if (saveResult != true)
                 {
                     MessageBoxHelper.ShowError(Owner, Resources.Msg_ServiceCommunicationError);
                     return false;

@@ -31,7 +31,7 @@ namespace AuthoringTool
 
             // saveResult stays null if the save never set it. When the application is terminating,
             // the user may confirm the close anyway; a normal close is refused.
-            if (saveResult == null)
+            if (saveResult != true)
             {
                 if (isTerminate)
                 {
