@@ -118,6 +118,10 @@ namespace AuthoringTool
             })
                 .ContinueWith((task) =>
                 {
+                    if (task.IsFaulted && String.IsNullOrEmpty(errorMsg))
+                    {
+                        errorMsg = task.Exception.GetBaseException().Message;
+                    }
                     // The continuation normally runs on a pool thread, so this branch usually goes
                     // through Invoke.
                     if (this.Dispatcher.CheckAccess())
