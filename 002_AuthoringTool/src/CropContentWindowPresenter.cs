@@ -282,7 +282,7 @@ namespace AuthoringTool
             List<string> photoFiles = files.Where(file => ContentHelper.ContentTypeCheck(file) == ContentType.Picture).ToList();
 
             // ST700がH265に対応していないので、いったんH264のみに限定する
-            List<string> movieFiles = files.Where(file => ContentHelper.ContentTypeCheck(file) == ContentType.Video && string.Compare(".mp4", Path.GetExtension(file)) == 0).ToList();
+            List<string> movieFiles = files.Where(file => ContentHelper.ContentTypeCheck(file) == ContentType.Video && string.Compare(".mp4", Path.GetExtension(file), StringComparison.OrdinalIgnoreCase) == 0).ToList();
 
             availableFiles.AddRange( photoFiles);
             availableFiles.AddRange(movieFiles);
@@ -300,21 +300,21 @@ namespace AuthoringTool
           
             // Returns the part of the source that keeps the wall's aspect ratio. Example: a
             // 1920x1080 source on a 3840x2160 wall: 1920*2160/1080 = 3840 <= 3840, so width =
-            // 1080*3840/2160 = 1920 and height = 1080.
+            // 1920 and height = 1920*2160/3840 = 1080.
             ContentType type = ContentHelper.ContentTypeCheck(filePath);
             Size originSize = ContentHelper.GetContentSize(filePath,type);
             Size afterSize = new Size();
-            // If the source, scaled to the wall height, is no wider than the wall, its full height
-            // is kept and the width is derived; otherwise its full width is kept.
+            // If the source, scaled to the wall height, is no wider than the wall, its full width
+            // is kept and the height is derived; otherwise its full height is kept.
             if (Utilities.MulDiv((int)originSize.Width,(int)totalSize.Height,(int)originSize.Height)<= totalSize.Width)
-            {
-                afterSize.Width = Utilities.MulDiv((int)originSize.Height, (int)totalSize.Width, (int)totalSize.Height);
-                afterSize.Height = originSize.Height;
-            }
-            else
             {
                 afterSize.Width = originSize.Width;
                 afterSize.Height = Utilities.MulDiv((int)originSize.Width, (int)totalSize.Height, (int)totalSize.Width);
+            }
+            else
+            {
+                afterSize.Width = Utilities.MulDiv((int)originSize.Height, (int)totalSize.Width, (int)totalSize.Height);
+                afterSize.Height = originSize.Height;
             }
             return afterSize;
         }
@@ -419,7 +419,7 @@ namespace AuthoringTool
                         continue;
                     }
                     // ビデオはH264のみ
-                    if (type == ContentType.Video && string.Compare(".mp4", System.IO.Path.GetExtension(filePath)) != 0)
+                    if (type == ContentType.Video && string.Compare(".mp4", System.IO.Path.GetExtension(filePath), StringComparison.OrdinalIgnoreCase) != 0)
                     {
                         MessageBoxHelper.ShowWarning(Window,
                             string.Format(Resources.Msg_UnSupportCropContent, System.IO.Path.GetFileName(filePath)));
