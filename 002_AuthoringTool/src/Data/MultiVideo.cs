@@ -14,6 +14,10 @@ namespace AuthoringTool.Data
         public string FileName { get; set; }
         public MultiDisplayLayout Layout { get; set; }
 
+        public MultiVideo()
+        {
+        }
+
         public MultiVideo(string fileName, MultiDisplayLayout layout)
         {
             this.FileName = fileName;
