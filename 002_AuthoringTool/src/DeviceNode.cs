@@ -38,9 +38,9 @@ namespace AuthoringTool
         {
             get
             {
-                // True only when both the major and the minor version are at least 1; e.g. "1.1"
-                // is true, while "1.0" and "0.5" are false.
-                return !(this._majorVersion < 1 || this._minorVersion < 1);
+                // True only when the version is at least 1.1; e.g. "1.1" and "2.0"
+                // are true, while "1.0" and "0.5" are false.
+                return this._majorVersion > 1 || (this._majorVersion == 1 && this._minorVersion >= 1);
             }
         }
 
