@@ -36,7 +36,7 @@ namespace AuthoringTool.ExternalProgram
                 return null;
             }
 
-            // A size of zero or less gives a null data buffer, and ProgressData receives null with
+            // A size of zero or less gives a null data buffer, and no ProgressData is created for
             // that size.
             var dataBuffer = size > 0 ? new byte[size] : null;
             if ( size > 0 )
@@ -47,7 +47,7 @@ namespace AuthoringTool.ExternalProgram
             switch ( eventId )
             {
                 case CropperEventConstants.EventId.Progress:
-                    return new ProgressData( dataBuffer, size );
+                    return size > 0 ? new ProgressData( dataBuffer, size ) : null;
 
                 // None and any id with no handler give null, the same result as a parse failure.
                 default:
