@@ -107,7 +107,10 @@ namespace Garlatix
                 {
                     // Without three-state, null is stored as false. Setting IsChecked raises
                     // Checked or Unchecked, which reaches HeaderCheckedChange.
-                    HeaderCheckBox.IsChecked = IsThreeState ? value : value == true;
+                    if (HeaderCheckBox != null)
+                    {
+                        HeaderCheckBox.IsChecked = IsThreeState ? value : value == true;
+                    }
                     // When CellCheckedChanged drives this setter, only the header changes and
                     // items are left untouched.
                     if (_checkedBySelf)
