@@ -147,11 +147,11 @@ namespace Garlatix
 
                 if (_direction == ListSortDirection.Ascending)
                 {
-                    return firstIp <= secondIp ? -1 : 1;
+                    return firstIp.Value.CompareTo(secondIp.Value);
                 }
                 else
                 {
-                    return firstIp <= secondIp ? 1 : -1;
+                    return secondIp.Value.CompareTo(firstIp.Value);
                 }
             }
         }
