@@ -33,7 +33,7 @@ namespace Garlatix
 
         protected override void OnDeactivated(EventArgs e)
         {
-            // Closing deactivates the window, and _closing stops a close begun by mouse leave from
+            // Closing deactivates the window, and _closing stops a close already under way from
             // calling Close again here.
             if (!_closing)
                 Close();
@@ -48,6 +48,8 @@ namespace Garlatix
         protected override void OnClosing(CancelEventArgs e)
         {
             base.OnClosing(e);
+            if (!e.Cancel)
+                _closing = true;
             // Returns activation to the owner so focus goes back to it.
             Owner?.Activate();
         }
