@@ -426,15 +426,15 @@ namespace AuthoringTool
 
                 StringBuilder builder = new StringBuilder();
 
-                // Script variables are named by the layer's position in the list, while the page
-                // elements use the layer ID, and playNext derives the variable from the ID.
-                builder.Append(string.Format("{0}{1} = {{", ProgramName, lay));
+                // Script variables are named by the layer ID, as the page elements are, and
+                // playNext derives the variable from the ID.
+                builder.Append(string.Format("{0}{1} = {{", ProgramName, layer.Id));
 
                 foreach (ContentFile content in layer.GetContentFileManager().GetAllContentFiles())
                 {
-                    // Each file becomes a name-to-seconds entry; names are written unquoted and
-                    // duplicate names keep only the last one.
-                    builder.Append(string.Format("{0}:{1},", content.Name, content.PlayTime));
+                    // Each file becomes a name-to-seconds entry; names are written quoted, with quotes
+                    // and backslashes escaped, and duplicate names keep only the last one.
+                    builder.Append(string.Format("\"{0}\":{1},", content.Name.Replace("\\", "\\\\").Replace("\"", "\\\""), content.PlayTime));
                 }
                 builder.Append("};");
                 _javaWriter.WriteLine(builder.ToString());
@@ -523,6 +523,7 @@ namespace AuthoringTool
             _javaWriter.WriteLine("if (nextPlayFile == null)");
             _javaWriter.WriteLine("{");
             _javaWriter.WriteLine("nextPlayFile = firstKey;");
+            _javaWriter.WriteLine("nextPlayNum = 0;");
             _javaWriter.WriteLine("nextPlayTime = program[firstKey];");
             _javaWriter.WriteLine("}");
             _javaWriter.WriteLine("videoObject.src = nextPlayFile;");

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using AuthoringTool;
 using Xunit;
@@ -112,6 +113,32 @@ namespace Garlatix.Tests
             model.AfterSourceFileRemoved(2);
             Assert.Equal(new long[] { 1 }, layer.ContentFileModelList.Select(cf => cf.ContentFile.SourceFileID));
             Assert.Null(model.GetVideoUsingLayer());
+        }
+
+        [Fact]
+        public void PreviewScriptNamesEachLayerByItsIdQuotesFileNamesAndWrapsToTheFirstFile()
+        {
+            var program = new Program("p") { Id = 3 };
+            program.InitializeSingleLayer();
+            var layer = program.GetLayerManager().GetAllLayers().First();
+            var clip = File(1, ContentType.Video);
+            clip.Name = "my clip-1.mp4";
+            layer.GetContentFileManager().AddNewContentFile(new ContentFile(clip));
+            var dir = Path.Combine(Path.GetTempPath(), "garlatix-preview-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                Assert.Equal(HtmlManager.HtmlFileError.Complete, new HtmlManager().Create(dir, new List<Program> { program }));
+
+                var script = System.IO.File.ReadAllLines(Path.Combine(dir, "0003.js"));
+                Assert.Contains($"Program{layer.Id} = {{\"my clip-1.mp4\":10,}};", script);
+                var wrap = System.Array.IndexOf(script, "nextPlayFile = firstKey;");
+                Assert.Equal("nextPlayNum = 0;", script[wrap + 1]);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]
