@@ -380,8 +380,8 @@ namespace AuthoringTool
 					// marquee is closed.
 					Window.Dispatcher.Invoke(() =>
 					{
-						var error = task.Result;
 						maquee.Close();
+						var error = task.IsFaulted ? task.Exception.GetBaseException().Message : task.Result;
 						if (string.IsNullOrEmpty(error))
 						{
 							MessageBoxHelper.ShowInformation(Window, Properties.Resources.Export_Success);
