@@ -38,16 +38,16 @@ namespace AuthoringTool
             }
             set
             {
-                // The old handler is always removed first, so assigning the same model again does
-                // not subscribe twice.
-                if (_programModel != null)
+                // The old handler is removed only when a different model is assigned, so assigning
+                // the same model again neither subscribes twice nor drops the subscription.
+                if (_programModel != null && _programModel != value)
                 {
                     _programModel.PropertyChanged -=
                         new PropertyChangedEventHandler(ProgramModel_PropertyChanged);
                 }
 
-                // Assigning the same model again leaves it unsubscribed, because the handler is
-                // re-added only when the value differs.
+                // Assigning the same model again keeps its existing subscription, because the
+                // handler is removed and re-added only when the value differs.
                 if (_programModel != value)
                 {
                     _programModel = value;
