@@ -854,7 +854,10 @@ namespace AuthoringTool
                 }
             }
             // -1 is passed here and in the other selection calls to clear the selection.
-            this.ProgramModel.ChangeSelectionLayer(-1);
+            if (this.ProgramModel != null)
+            {
+                this.ProgramModel.ChangeSelectionLayer(-1);
+            }
         }
         #endregion
 
@@ -870,6 +873,12 @@ namespace AuthoringTool
             {
                 foreach (var model in models)
                 {
+                    // The layer with Id 255 is never given an image on the map.
+                    if (model.Id == 255)
+                    {
+                        continue;
+                    }
+
                     var images_ = images.Where(img => img.LayerModel.Id == model.Id);
                     if (images_.FirstOrDefault() != null)
                     {
