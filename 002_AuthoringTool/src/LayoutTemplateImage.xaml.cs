@@ -15,7 +15,7 @@ namespace AuthoringTool
 		private bool _isSelected;
 		public System.Windows.Media.ImageSource ImageSource { get { return LayoutImage.Source; } }
 		public static readonly DependencyProperty ImageUriProperty = DependencyProperty.Register(
-			"ImageSource",
+			"ImageUri",
 			typeof(Uri),
 			typeof(LayoutTemplateImage),
 			new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnImageSourceChanged))
