@@ -58,7 +58,7 @@ namespace AuthoringTool
         {
             System.Windows.Forms.Screen eventDisplay = null;
             System.Windows.Point buttonPosition = button.PointToScreen(new System.Windows.Point(0, 0));
-            double buttonHeight = (double)button.GetValue(HeightProperty);
+            double buttonHeight = button.ActualHeight;
 
             foreach (System.Windows.Forms.Screen screen in System.Windows.Forms.Screen.AllScreens)
             {
@@ -189,6 +189,10 @@ namespace AuthoringTool
             // The shown text is the dictionary key. Closing the drop-down without choosing
             // re-applies the shown item and still sends the notification.
             string key = (string)OpacityCombo.Text;
+            if (!Define.OpacityDic.ContainsKey(key))
+            {
+                return;
+            }
             SettingsManager.Instance.ApplicationSettings.GridOpacity = Define.OpacityDic[key];
             NotificationCenter.ThrowNotifyGridSettingUpdated(this, new EventArgs());
         }
@@ -199,6 +203,10 @@ namespace AuthoringTool
         private void ThicknessCombo_DropDownClosed(object sender, EventArgs e)
         {
             string key = (string)ThicknessCombo.Text;
+            if (!Define.GridThicknessDic.ContainsKey(key))
+            {
+                return;
+            }
             SettingsManager.Instance.ApplicationSettings.GridThickness = Define.GridThicknessDic[key];
             NotificationCenter.ThrowNotifyGridSettingUpdated(this, new EventArgs());
         }
