@@ -90,18 +90,20 @@ namespace AuthoringTool
 
         public override int GetHashCode()
         {
-            // The hash stays per instance, so two equal-named items can give different hashes.
-            return base.GetHashCode();
+            // The hash follows the name under the current culture, matching Equals.
+            return Name == null ? 0 : StringComparer.CurrentCulture.GetHashCode(Name);
         }
 
         public static bool operator ==(ProgramItemModel source, IProgramListItemModel target)
         {
-            // A null source throws here, because its Name is read.
+            // A null operand is equal only to another null.
+            if (ReferenceEquals(source, null) || ReferenceEquals(target, null)) return ReferenceEquals(source, target);
             return string.Compare(source.Name, target.Name) == 0;
         }
 
         public static bool operator !=(ProgramItemModel source, IProgramListItemModel target)
         {
+            if (ReferenceEquals(source, null) || ReferenceEquals(target, null)) return !ReferenceEquals(source, target);
             return string.Compare(source.Name, target.Name) != 0;
         }
     }
