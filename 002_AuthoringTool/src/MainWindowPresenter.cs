@@ -242,7 +242,10 @@ namespace AuthoringTool
                 return _userManager.Login(_loginModel.UserName, _loginModel.Password, _loginModel.RememberMe);
             }).ContinueWith((loginTask) =>
             {
-                bool isSuccess = loginTask.Result;
+                bool isSuccess = false;
+                try
+                {
+                isSuccess = loginTask.Result;
 
                 if (isSuccess)
                 {
@@ -364,6 +367,16 @@ namespace AuthoringTool
                     _window.Dispatcher.Invoke(() =>
                     {
                         MessageBoxHelper.ShowError(_window, Resources.Msg_InvalidUser);
+                    });
+                }
+
+                }
+                catch (Exception ex)
+                {
+                    isSuccess = false;
+                    _window.Dispatcher.Invoke(() =>
+                    {
+                        MessageBoxHelper.ShowError(_window, ex.GetBaseException().Message);
                     });
                 }
 
