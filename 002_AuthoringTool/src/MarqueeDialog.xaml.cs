@@ -60,14 +60,24 @@ namespace AuthoringTool
         {
             var dialog = new MarqueeDialog() { Owner = owner, MessageText = message, Title = caption };
             // The action receives the dialog so it can call SetMessageText while it runs.
-            Task.Run(() =>
+            var task = Task.Run(() =>
             {
-                // With a null action, the dialog closes as soon as it is shown.
-                backgroundAction?.Invoke(dialog);
-                // Invoke waits for the UI thread, which handles it only once ShowDialog is pumping
-                // messages, so Close always follows the show.
-                dialog.Dispatcher.Invoke(dialog.Close);
+                try
+                {
+                    // With a null action, the dialog closes as soon as it is shown.
+                    backgroundAction?.Invoke(dialog);
+                }
+                finally
+                {
+                    // Invoke waits for the UI thread, which handles it only once ShowDialog is pumping
+                    // messages, so Close always follows the show.
+                    dialog.Dispatcher.Invoke(dialog.Close);
+                }
             });
+            // Callers read a failed action from the state it leaves, e.g. a result still null, so
+            // the fault is logged, not rethrown.
+            task.ContinueWith(t => SystemLog.Error("MarqueeDialog action failed: " + t.Exception.GetBaseException().Message),
+                TaskContinuationOptions.OnlyOnFaulted);
             dialog.ShowDialog();
         }
     }
