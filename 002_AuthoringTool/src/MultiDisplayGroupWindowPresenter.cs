@@ -122,7 +122,7 @@ namespace AuthoringTool
                     }
                 );
 
-            if (saveResult == null)
+            if (saveResult != true)
             {
                 // While the application is terminating the user may still choose to close despite
                 // the error; a normal close is refused.
@@ -376,7 +376,7 @@ namespace AuthoringTool
                         }
                     );
 
-                    if (saveResult == null)
+                    if (saveResult != true)
                     {
                         MessageBoxHelper.ShowError(Owner, Properties.Resources.Msg_ServiceCommunicationError);
                         return false;
@@ -402,8 +402,13 @@ namespace AuthoringTool
                     }
                 );
             }
+            else
+            {
+                // The update failed: nothing is reloaded and the edits stay pending.
+                ViewModel.MultiDisplayGroupModel.IsUpdated = true;
+                return false;
+            }
 
-            // Also returns true when UpdateMultiDisplayGroup fails, with nothing reloaded.
             return true;
         }
 
