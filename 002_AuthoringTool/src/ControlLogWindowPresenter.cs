@@ -304,9 +304,8 @@ namespace AuthoringTool
             ControlLogManager.GetControlLogManager().LoadControlLogAsync().ContinueWith(task =>
             {
                 Dictionary<string, List<ControlLogItemModel>> logMap = null;
-                // A null result is treated as a failed load. If the task itself faulted, Result
-                // throws, the dispatcher call is never reached and the dialog stays open.
-                var data = task.Result;
+                // A null result, or a faulted task, is treated as a failed load.
+                var data = task.IsFaulted ? null : task.Result;
                 if (null != data)
                 {
                     logMap = PrepareViewModel(data);
@@ -323,7 +322,7 @@ namespace AuthoringTool
                     ViewModel.LogListBase = logMap;
 
                     // ロード失敗表示
-                    if (null == task.Result)
+                    if (null == data)
                     {
                         MessageBoxHelper.ShowError(Window, Properties.Resources.Msg_ServiceCommunicationError);
                         return;

@@ -124,7 +124,14 @@ namespace AuthoringTool
             // thread pool. The completion step runs whether the import succeeded, failed or was
             // cancelled.
             Task.Run(() => { Import(); })
-            .ContinueWith(task => { ImportComplete(); });
+            .ContinueWith(task =>
+            {
+                if (task.IsFaulted && ViewModel.CompStatus == ProjectImportComplete.ImportCompleteStatus.None)
+                {
+                    ViewModel.CompStatus = ProjectImportComplete.ImportCompleteStatus.ProjectFailed;
+                }
+                ImportComplete();
+            });
         }
 
         private void ShowComplete()
@@ -376,13 +383,14 @@ namespace AuthoringTool
             Task.Run(() => { return CheckStart(); })
             .ContinueWith(task =>
             {
+                var status = task.IsFaulted ? CheckStatus.ProjectFail : task.Result;
                 if (this.Owner.Dispatcher.CheckAccess())
                 {
-                    CheckEnded(task.Result);
+                    CheckEnded(status);
                 }
                 else
                 {
-                    this.Owner.Dispatcher.Invoke(() => { CheckEnded(task.Result); });
+                    this.Owner.Dispatcher.Invoke(() => { CheckEnded(status); });
                 }
             });
         }
