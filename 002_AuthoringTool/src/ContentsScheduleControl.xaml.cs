@@ -31,7 +31,7 @@ namespace AuthoringTool
             set
             {
                 // Detach from the outgoing layer before the value changes; the change callback
-                // attaches to the incoming one, so skipping this leaves stale handlers.
+                // attaches to the incoming one and detaches values set without this setter.
                 if (LayerModel != null)
                 {
                     LayerModel.PropertyChanged -= LayerModel_PropertyChanged;
@@ -122,6 +122,11 @@ namespace AuthoringTool
             ContentsScheduleControl control = obj as ContentsScheduleControl;
             if (control != null)
             {
+                var oldModel = e.OldValue as LayerModel;
+                if (oldModel != null)
+                {
+                    oldModel.PropertyChanged -= control.LayerModel_PropertyChanged;
+                }
                 control.AfterLayerModelChanged();
             }
         }
@@ -192,8 +197,8 @@ namespace AuthoringTool
         }
 
         /// <summary>
-        /// Only subscribes here; unsubscribing happens in the property setter, so setting the value
-        /// through bindings or SetValue skips that step.
+        /// Only subscribes here; the property setter unsubscribes, and so does OnLayerModelChanged
+        /// for values set through bindings or SetValue.
         /// </summary>
         private void AfterLayerModelChanged()
         {

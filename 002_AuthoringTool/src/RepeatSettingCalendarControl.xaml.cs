@@ -60,9 +60,9 @@ namespace AuthoringTool
             {
                 return (ScheduleModel)GetValue(ScheduleModelProperty);
             }
-            // The old model is unhooked here, but the new one is hooked in OnScheduleChanged.
-            // Setting the value straight through SetValue or a binding skips this unhook and
-            // leaves the old handler attached.
+            // The old model is unhooked here, and the new one is hooked in OnScheduleChanged.
+            // Setting the value straight through SetValue or a binding skips this unhook, so
+            // OnScheduleChanged also unhooks the old model.
             set
             {
                 if (ScheduleModel != null)
@@ -82,6 +82,11 @@ namespace AuthoringTool
             var control = obj as RepeatSettingCalendarControl;
             if (control != null)
             {
+                var oldModel = e.OldValue as ScheduleModel;
+                if (oldModel != null)
+                {
+                    oldModel.PropertyChanged -= control.ScheduleModel_PropertyChanged;
+                }
                 if (control.ScheduleModel != null)
                 {
                     control.ScheduleModel.PropertyChanged += control.ScheduleModel_PropertyChanged;
