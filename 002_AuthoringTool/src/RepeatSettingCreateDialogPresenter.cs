@@ -539,7 +539,8 @@ namespace AuthoringTool
                 TimeLine _tl = tlModel.TimeLine;
                 // New TimeLine objects are made, so the copies share no instances with the source
                 // day's timelines.
-                TimeLine newTl = new TimeLine(_tl.StartTime, _tl.PlayTime, _tl.ProgramID);
+                DateTime now = Define.DefaultDate;
+                TimeLine newTl = new TimeLine(new DateTime(now.Year, now.Month, now.Day, _tl.StartTime.Hour, _tl.StartTime.Minute, 0), _tl.PlayTime, _tl.ProgramID);
                 _timeLineManager.AddTimeLine(newTl);
             }
             TimeLinesUpdated();
