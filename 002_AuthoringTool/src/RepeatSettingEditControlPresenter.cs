@@ -212,6 +212,7 @@ namespace AuthoringTool
 
 			// SelectAll drives the delete checkbox, so choosing "All" also arms deletion.
 			ViewModel.SelectAll = (index == 0);
+			if (index != 0) ViewModel.CheckDelete = false;
 
 			// -1異常の場合は終了
 			if (index < 0) return;
@@ -312,10 +313,17 @@ namespace AuthoringTool
 			{
 				RepeatSetting rs = dialog.RepeatSetting;
 				ViewModel.ScheduleModel.UpdateRepeatSetting(rs, _baseSetting);
+				// Reloading resets the selection to "All", so the edited rule is reselected by name.
+				LoadRepeatSettings();
+				if (ViewModel.SettingsComboItems.Contains(rs.Name))
+				{
+					ViewModel.SettingListSelectedIndex = ViewModel.SettingsComboItems.IndexOf(rs.Name);
 				LoadSetting(rs);									// 読み込み
 
 				// 更新後の情報に変更
 				_baseSetting = this.ScheduleModel.GetRepeatSetting(rs.Name);
+				}
+				IsUpdated = true;
 			}
 		}
 
