@@ -195,7 +195,7 @@ namespace AuthoringTool
         /// <returns></returns>
         private int GetDays(RepeatSetting setting)
         {
-            return (int)(setting.PeriodEnd - setting.PeriodStart).TotalDays + 1;
+            return (int)(setting.PeriodEnd.Date - setting.PeriodStart.Date).TotalDays + 1;
         }
 
         /// <summary>
@@ -504,7 +504,7 @@ namespace AuthoringTool
                 target = target.AddDays(1);
 
             }
-            while (!(target > end));
+            while (!(target.Date > end.Date));
 
             return ret;
         }
