@@ -67,8 +67,8 @@ namespace AuthoringTool
       // once.
       for (int i = copyDeviceList.Count - 1; i >= 0; i--)
       {
-        // Removing a group can drop the count below i, and when that happens the loop stops here.
-        if (copyDeviceList.Count <= i) { break; }
+        // Removing a group can drop the count below i, and when that happens the walk restarts from the new end.
+        if (copyDeviceList.Count <= i) { i = copyDeviceList.Count; continue; }
 
         string macAddress = copyDeviceList[i];
         long scheduleId = info.ScheduledDevices[macAddress];
@@ -105,12 +105,13 @@ namespace AuthoringTool
         }
       }
 
-      // The schedule is looked up from the device's own ScheduleId. Devices with no match in the
+      // The schedule is looked up from the reserved schedule ID. Devices with no match in the
       // project, or with no matching schedule, get no row.
       foreach (string macAddress in copyDeviceList)
       {
         var device = devices.FirstOrDefault(dev => string.Compare(dev.MACAddress, macAddress) == 0);
-        var schedule = schedules.FirstOrDefault(sc => sc.Id == device?.ScheduleId);
+        long reservedScheduleId = info.ScheduledDevices[macAddress];
+        var schedule = schedules.FirstOrDefault(sc => sc.Id == reservedScheduleId);
         if (device != null && schedule != null)
         {
           var newItem = new ReservedDetailItem()
