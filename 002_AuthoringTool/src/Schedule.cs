@@ -174,12 +174,12 @@ namespace AuthoringTool
         }
 
         /// <summary>
-        /// Uses the field directly, not GetTimeLineManager, so it depends on the constructor having
-        /// set it.
+        /// Uses GetTimeLineManager, so the manager is recreated if it is not yet
+        /// set.
         /// </summary>
         public bool RemoveTimeLine(TimeLine timeline)
         {
-            return _timeLineManager.RemoveTimeLine(timeline);
+            return GetTimeLineManager().RemoveTimeLine(timeline);
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace AuthoringTool
         /// </summary>
         public bool RemoveRepeatSetting(RepeatSetting setting)
         {
-            return _repeatSettingManager.RemoveSetting(setting.Name);
+            return GetRepeatSettingManager().RemoveSetting(setting.Name);
         }
 
         /// <summary>
