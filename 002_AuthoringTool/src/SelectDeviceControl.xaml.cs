@@ -205,8 +205,8 @@ namespace AuthoringTool
 
                 // Every device starts in this map, keyed by MAC address. Each device found during
                 // the search removes its entry, and whatever is left afterwards is marked as a
-                // network error. Two devices with the same MAC address make ToDictionary throw.
-                var networkErrorList = _allDeviceItems.ToDictionary(dev => dev.MACAddress);
+                // network error. Devices sharing a MAC address share the first device's entry.
+                var networkErrorList = _allDeviceItems.GroupBy(dev => dev.MACAddress).ToDictionary(group => group.Key, group => group.First());
 
                 var statusRequestingList = new Dictionary<string, bool>();
 
@@ -334,7 +334,10 @@ namespace AuthoringTool
                     }
                     dialog.Close();
                 });
-            });
+            }).ContinueWith(task =>
+            {
+                dialog.Dispatcher.Invoke(() => dialog.Close());
+            }, TaskContinuationOptions.OnlyOnFaulted);
 
             // ShowDialog blocks the caller until the background task closes the dialog. Because of
             // this, the status event below is raised only after every device has been updated.
