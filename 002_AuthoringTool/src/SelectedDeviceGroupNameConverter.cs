@@ -15,10 +15,10 @@ namespace AuthoringTool
 			// index such as -1, meaning no selection, gives an empty string.
 			if(values[0] is int index && values[1] is System.Collections.IList list)
 			{
-				if(0 <= index)
+				if(0 <= index && index < list.Count)
 				{
-					// An index past the end of the list throws here, because only the lower bound
-					// is checked.
+					// An index past the end of the list, such as a stale index after the list
+					// is replaced by a shorter one, also gives an empty string.
 					var item = list[index];
 					// The item's Name property is read by reflection, so any item type with a Name
 					// works. Types without one yield an empty string.
