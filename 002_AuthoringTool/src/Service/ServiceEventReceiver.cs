@@ -93,21 +93,30 @@ namespace AuthoringTool.Service
 					// wait before a cancel is noticed.
 					if (socket.Poll(5000 * 1000, SelectMode.SelectRead))
 					{
-						int received = socket.Receive(buffer);
-						// Copying to the exact received length lets Analyze's length checks see
-						// the real datagram size.
-						byte[] packet = new byte[received];
-						Buffer.BlockCopy(buffer, 0, packet, 0, received);
-						// Handlers run inside this loop, so a slow handler delays the next read.
-						var data = ServiceEventData.Analyze(packet);
-						if (data != null)
-							EventReceived?.Invoke(this, data);
+						try
+						{
+							int received = socket.Receive(buffer);
+							// Copying to the exact received length lets Analyze's length checks see
+							// the real datagram size.
+							byte[] packet = new byte[received];
+							Buffer.BlockCopy(buffer, 0, packet, 0, received);
+							// Handlers run inside this loop, so a slow handler delays the next read.
+							var data = ServiceEventData.Analyze(packet);
+							if (data != null)
+								EventReceived?.Invoke(this, data);
+						}
+						catch (Exception ex) when (!(ex is ObjectDisposedException))
+						{
+							// A datagram that cannot be received or read is logged and skipped.
+							Console.WriteLine(ex.Message);
+							Console.WriteLine(ex.StackTrace);
+						}
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				// Any exception, including one from a bad payload, ends the loop. Stop must still
+				// An exception outside the handling of a single datagram ends the loop. Stop must still
 				// be called before Start works again.
 				Console.WriteLine(ex.Message);
 				Console.WriteLine(ex.StackTrace);
