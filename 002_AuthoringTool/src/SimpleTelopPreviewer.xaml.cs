@@ -350,6 +350,9 @@ namespace AuthoringTool
         {
             // storyboardが終わったら停止とする
             PlayStatus = SimpleTelopPlayStatus.Stop;
+
+            // アニメーション完了を通知する
+            RaiseAnimationCompletedEvent();
         }
 
         #endregion ウィンドウイベント
