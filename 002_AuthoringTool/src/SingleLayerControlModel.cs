@@ -77,9 +77,9 @@ namespace AuthoringTool
 
             set
             {
-                // Unhooks the old program before the equality check, so assigning the same
-                // instance leaves it unsubscribed and its changes stop refreshing the texts.
-                if (this._programModel != null)
+                // Unhooks the old program only when a different instance is assigned, so the
+                // same instance stays subscribed and keeps refreshing the texts.
+                if (this._programModel != null && this._programModel != value)
                 {
                     this._programModel.PropertyChanged -= this.ProgramModel_PropertyChanged;
                 }
