@@ -353,7 +353,7 @@ namespace AuthoringTool
             {
                 // 讀檔
                 byte[] decData = null;
-                using (var stream = new FileStream(path, FileMode.Open))
+                using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     decData = new byte[stream.Length];
                     stream.Read(decData, 0, decData.Length);

@@ -199,7 +199,7 @@ namespace AuthoringTool {
 		public static Task<SelectorSettingManager> ImportAsync(string path) {
 			return Task.Run(() => {
 				byte[] data = null;
-                using (var fs = new FileStream(path, FileMode.Open)) {
+                using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read)) {
 					data = new byte[fs.Length];
 					// A single Read is trusted to fill the whole buffer of fs.Length bytes.
 					fs.Read(data, 0, data.Length);

@@ -536,7 +536,7 @@ namespace AuthoringTool
                 byte[] data = null;
                 // The whole file is read into memory and decoded with the same helper that encodes
                 // the data in GetSourceFilesEncData.
-                using (FileStream fs = new FileStream(path, FileMode.Open))
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     data = new byte[fs.Length];
                     fs.Read(data, 0, data.Length);

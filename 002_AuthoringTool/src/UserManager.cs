@@ -162,7 +162,7 @@ namespace AuthoringTool
             {
                 UserManager importManager = new UserManager();
                 byte[] usersData = null;
-                using (var stream = new System.IO.FileStream(path, FileMode.Open))
+                using (var stream = new System.IO.FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     usersData = new byte[stream.Length];
                     stream.Read(usersData, 0, usersData.Length);
@@ -181,7 +181,7 @@ namespace AuthoringTool
         public bool Restore(string path)
         {
             byte[] usersData = null;
-            using (var stream = new System.IO.FileStream(path, FileMode.Open))
+            using (var stream = new System.IO.FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 usersData = new byte[stream.Length];
                 stream.Read(usersData, 0, usersData.Length);

@@ -236,7 +236,12 @@ namespace Garlatix.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(project, ProjectExportDefine.UsersXmlName)));
             Assert.Equal(new[] { "127.0.0.2" }, XmlHelper.Deserialize<AuthoringTool.Service.ServiceConfiguration>(Path.Combine(project, ProjectExportDefine.SettingsXmlName)).SpecificAddressList);
 
-            var imported = SourceFileManager.ImportAsync(Path.Combine(project, ProjectExportDefine.SourceFileXmlName)).Result;
+            // The import only reads, so a file another reader holds without sharing writes is
+            // imported too.
+            var sourceXml = Path.Combine(project, ProjectExportDefine.SourceFileXmlName);
+            SourceFileManager imported;
+            using (new FileStream(sourceXml, FileMode.Open, FileAccess.Read, FileShare.Read))
+                imported = SourceFileManager.ImportAsync(sourceXml).Result;
             var contents = Path.Combine(folder, ProjectExportDefine.ContentsDir);
             var web = imported.GetSourceFile(Path.Combine(root, "index.html"));
             Assert.True(File.Exists(Path.Combine(contents, web.Guid, "index.html")));
