@@ -224,8 +224,9 @@ namespace AuthoringTool
             }
             catch (Exception e)
             {
-                // Errors are only written to the console; callers cannot tell that saving failed.
+                // Errors are written to the console and then passed on to the caller.
                 System.Console.WriteLine(e.Message);
+                throw;
             }
         }
 
