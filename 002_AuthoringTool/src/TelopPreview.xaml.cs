@@ -99,6 +99,7 @@ namespace AuthoringTool
         private double _height;
         private double _oldScale;
         private bool _scaleChanging;
+        private System.Threading.CancellationTokenSource _checkCts;
 
         public TelopPreview()
         {
@@ -320,6 +321,8 @@ namespace AuthoringTool
         /// </summary>
         private void Stop()
         {
+            _checkCts?.Cancel();
+
             if (Telop == null)
             {
                 return;
@@ -333,11 +336,15 @@ namespace AuthoringTool
         /// </summary>
         private void CheckThread()
         {
-            // Each call to Play starts another loop that never ends; the loops run in the
-            // background and reach the UI only through the Dispatcher.
+            // Each call to Play starts a new loop and ends the previous one; Stop ends it too.
+            // The loop runs in the background and reaches the UI only through the Dispatcher.
+            _checkCts?.Cancel();
+            var cts = new System.Threading.CancellationTokenSource();
+            _checkCts = cts;
+            var token = cts.Token;
             System.Threading.Tasks.Task.Run(async () =>
             {
-                while (true)
+                while (!token.IsCancellationRequested)
                 {
                     if (!_scaleChanging)
                     {
