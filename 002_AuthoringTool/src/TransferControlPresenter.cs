@@ -141,8 +141,9 @@ namespace AuthoringTool
 
                 var mediator = ServiceMediator.Mediator;
                 // Holds every device at the start; each device the search finds is removed, so
-                // whatever is left at the end never answered.
-                var networkErrorList = _deviceList.ToDictionary(dev => dev.MACAddress);
+                // whatever is left at the end never answered. Devices sharing a MAC address share
+                // the first device's entry.
+                var networkErrorList = _deviceList.GroupBy(dev => dev.MACAddress).ToDictionary(group => group.Key, group => group.First());
                 var statusRequestingList = new Dictionary<string, bool>();
                 bool serviceErrorOccred = false;
 
@@ -255,7 +256,7 @@ namespace AuthoringTool
                     }
                     dialog.Close();
                 });
-            });
+            }).ContinueWith(t => dialog.Dispatcher.Invoke(() => dialog.Close()), TaskContinuationOptions.OnlyOnFaulted);
             dialog.ShowDialog();
         }
 
