@@ -123,7 +123,7 @@ namespace AuthoringTool
                      var deviceItem = _viewModel.DeviceListBase.FirstOrDefault(listItem => listItem.Id == info.DeviceID);
                      // deviceItem is null if a group member is not in the base list, and its
                      // TargetSchedule may also be null.
-                     if (deviceItem.TargetSchedule.Id == group.TargetSchedule.Id) {
+                     if (deviceItem?.TargetSchedule != null && deviceItem.TargetSchedule.Id == group.TargetSchedule.Id) {
                         deviceItem.TargetSchedule = null;
                      }
                   }
