@@ -82,7 +82,7 @@ namespace AuthoringTool
                 Owner.Dispatcher.Invoke(() =>
                 {
                     dialog.Close();
-                    if (task.Result == PipeResultCode.CommunicationError)
+                    if (task.Status != TaskStatus.RanToCompletion || task.Result == PipeResultCode.CommunicationError)
                     {
                         MessageBoxHelper.ShowError(Owner, Resources.Msg_ServiceCommunicationError);
                     }
@@ -114,6 +114,8 @@ namespace AuthoringTool
                 {
                     // The cancellation is logged only after the service reports success, and the
                     // log write finishes before the user sees the result.
+                    try
+                    {
                     if (task.Result == PipeResultCode.Success)
                     {
                         var deviceManager = ProjectManager.GetDeviceManager();
@@ -123,10 +125,14 @@ namespace AuthoringTool
                             .ToDictionary(kv => deviceManager.GetDevice(kv.Key).Id, kv => kv.Value);
                         ControlLogManager.GetControlLogManager().RecordCancelScheduleAsync(idDictionary, info.ReservedDate).Wait();
                     }
+                    }
+                    finally
+                    {
                     Owner.Dispatcher.Invoke(() =>
                     {
                         dialog.Close();
-                        switch (task.Result)
+                        // A faulted request is reported like lost contact.
+                        switch (task.Status == TaskStatus.RanToCompletion ? task.Result : PipeResultCode.CommunicationError)
                         {
                             case PipeResultCode.Success:
                                 MessageBoxHelper.ShowInformation(Owner, Resources.ReservedList_Cancel_Success); break;
@@ -141,6 +147,7 @@ namespace AuthoringTool
                         // service's current state.
                         this.LoadReservedList();
                     });
+                    }
                 });
             dialog.ShowDialog();
         }
