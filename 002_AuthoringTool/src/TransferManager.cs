@@ -596,7 +596,10 @@ namespace AuthoringTool
 
                     // Removing found devices lets an empty list signal that every device has
                     // answered, so the wait loop can stop early.
-                    deviceList.Remove(device);
+                    lock (lockObject)
+                    {
+                        deviceList.Remove(device);
+                    }
 
                     device.Status = TransferInfo.TransferStatus.Nothing;
                     device.IPAddress = node.IPAddress;
