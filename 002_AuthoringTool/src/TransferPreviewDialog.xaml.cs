@@ -114,6 +114,11 @@ namespace AuthoringTool
             if (IsReserved)
             {
                 // When reserved, StartDate must hold a value.
+                if (!StartDate.HasValue)
+                {
+                    MessageBoxHelper.ShowWarning(this, Properties.Resources.Msg_OldDate);
+                    return false;
+                }
                 var target = StartDate.Value.AddHours(StartHours).AddMinutes(StartMinutes);
                 var now = DateTime.Now;
                 // A time equal to now is rejected as well as one in the past.
