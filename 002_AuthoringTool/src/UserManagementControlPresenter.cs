@@ -181,7 +181,7 @@ namespace AuthoringTool
 
             task.ContinueWith(t =>
             {
-                if (!t.Result)
+                if (t.Status != TaskStatus.RanToCompletion || !t.Result)
                 {
                     Control.Dispatcher.Invoke(() =>
                     {
