@@ -112,6 +112,7 @@ namespace AuthoringTool
                 catch (Exception e)
                 {
                     Console.WriteLine("An error occurred trying to run program " + e.Message);
+                    _checkStop = true;
                     return;
                 }
 
@@ -148,7 +149,13 @@ namespace AuthoringTool
             // Stops events first, then the process, then raises the flag so the watcher closes the
             // dialog.
             _eventReceiver?.Stop();
-            _checkProcess?.Kill();
+            try
+            {
+                _checkProcess?.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+            }
             _checkStop = true;
         }
 
