@@ -182,7 +182,7 @@ namespace AuthoringTool
         private void ContentsScheduleControl_Drop(object sender, DragEventArgs e)
         {
             var newSender = sender as ContentsScheduleControl;
-            if(null != newSender)
+            if(null != newSender && null != newSender.LayerModel)
             {
                 var dropedFiles = e.Data.GetData("FileDragDropData") as SourceFile[];
                 var availableFiles = ProgramModel.GetAvailableFiles(newSender.LayerModel.Id, dropedFiles);
