@@ -171,7 +171,7 @@ namespace Garlatix.Renrenia
         {
             var mibData = GetMibData(data.Data);
 
-            DebugLog.Output("OnSnmpReceived from " + data.IpAddress.ToString() + " : " + String.Join(",", mibData.Select(kv => kv.Key + "=" + kv.Value)));
+            DebugLog.Output("OnSnmpReceived from " + data.IpAddress.ToString() + " : " + String.Join(",", mibData.Select(kv => kv.Key + "=" + kv.Value)).Replace("{", "{{").Replace("}", "}}"));
 
             var key = data.IpAddress.ToString();
 
