@@ -457,7 +457,7 @@ namespace AuthoringTool
       {
         this.LayerName = string.Empty;
       }
-      else if( this.SelectedLayerModel.Id == 255 )
+      else if( this.SelectedLayerModel.Id == LayerManager.AUDIOLAYER_ID )
       {
         this.LayerName = Properties.Resources.AudioLayer;
       }

@@ -664,8 +664,8 @@ namespace AuthoringTool
                 var layers = this.ProgramModel.GetLayerModels();
                 foreach (var model in layers)
                 {
-                    // The layer with Id 255 is never given an image on the map.
-                    if (model.Id != 255)
+                    // The audio layer is never given an image on the map.
+                    if (model.Id != LayerManager.AUDIOLAYER_ID)
                     {
                         LayerImage image = new LayerImage(model);
                         BeforeAddNewLayerImage(image);
@@ -873,8 +873,8 @@ namespace AuthoringTool
             {
                 foreach (var model in models)
                 {
-                    // The layer with Id 255 is never given an image on the map.
-                    if (model.Id == 255)
+                    // The audio layer is never given an image on the map.
+                    if (model.Id == LayerManager.AUDIOLAYER_ID)
                     {
                         continue;
                     }

@@ -77,7 +77,7 @@ namespace AuthoringTool
 			AudioLayer = new Layer();
 			// Matches LayerManager.AUDIOLAYER_ID, so GetLayer can tell the audio layer apart from
 			// visual layers 1 to 8.
-			AudioLayer.Id = 255;
+			AudioLayer.Id = LayerManager.AUDIOLAYER_ID;
 			LastUpdated = DateTime.Now;
 			Resolution = ResolutionKey.FullHD;
 			Direction = LayoutDirection.Horizontal;
