@@ -174,8 +174,7 @@ namespace AuthoringTool
         }
 
         /// <summary>
-        /// Uses GetTimeLineManager, so the manager is recreated if it is not yet
-        /// set.
+        /// Uses GetTimeLineManager, so the manager is recreated if it is not yet set.
         /// </summary>
         public bool RemoveTimeLine(TimeLine timeline)
         {
