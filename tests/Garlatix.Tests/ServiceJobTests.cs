@@ -9,6 +9,7 @@ using System.Reflection;
 using System.ServiceProcess;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Garlatix.AuthoringService;
 using Garlatix.AuthoringService.Pipe;
@@ -475,7 +476,9 @@ namespace Garlatix.Tests
                     (_service.Stop, () => _service.Start(clean: false)),
                 })
                 {
-                    down();
+                    // A tool that stays connected does not hold up the stop.
+                    using (new PipeClient())
+                        Assert.True(Task.Run(down).Wait(20000), "the stop did not end");
                     Assert.ThrowsAny<Exception>(() => new PipeClient(timeout: 500).Dispose());
 
                     up();

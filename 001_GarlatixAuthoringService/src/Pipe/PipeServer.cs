@@ -149,7 +149,9 @@ namespace Garlatix.AuthoringService.Pipe
                         Console.WriteLine(_name + " : " + ex.Message);
                         Console.WriteLine(ex.StackTrace);
 
-                        _pipe.Disconnect();
+                        // After Dispose has closed the pipe there is nothing left to disconnect.
+                        if (!_isCancellationRequested)
+                            _pipe.Disconnect();
                         break;
                     }
                 }
