@@ -100,6 +100,35 @@ namespace Garlatix.Tests
         }
 
         [Fact]
+        public void AReservationWhoseSendingCannotBeReadIsListedCancelledAndFiredWithoutStoppingTheOthers()
+        {
+            const string ip = "127.0.0.3";
+            string Unreadable(DateTime time)
+            {
+                var path = Path.Combine(_folder, Guid.NewGuid().ToString("N"), Sending.Name(time));
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, "not a sending list");
+                return path;
+            }
+            var time = DateTime.Now.AddSeconds(3);
+            var later = Unreadable(DateTime.Now.AddHours(1));
+            var file = Source("beside.txt", "beside " + Guid.NewGuid());
+            var requests = new[] { later, Unreadable(time), Write(Sending.Name(time), ip, new FileTag { SourcePath = file, DestPath = "beside.txt" }) };
+
+            using (var events = new EventListener())
+            {
+                Assert.All(requests, path => Assert.Equal(Success, Send(CommandId.SendFiles, Sending.Request(1, path)).Result));
+                var (result, list) = Send(CommandId.GetReservedList);
+                Assert.Equal(Success, result);
+                Assert.Contains(XmlHelper.Deserialize<ReservedListXml>(list).JobList, tag => tag.Path == later);
+                Assert.Equal(Success, Send(CommandId.CancelReserve, Encoding.UTF8.GetBytes(later)).Result);
+
+                Assert.Equal((int)JobStatus.Completed, Sending.Status(events.WaitFor(EventListener.TransferStatus, Sending.Mac(ip), Sending.Ended, 40000)));
+            }
+            Assert.Equal(File.ReadAllText(file), File.ReadAllText(OnDevice(ip, "beside.txt")));
+        }
+
+        [Fact]
         public void ASecondSendSkipsFilesTheDeviceIndexHoldsUnchangedAlsoInSubFoldersButNotChangedOrForcedOnes()
         {
             const string ip = "127.0.0.3";

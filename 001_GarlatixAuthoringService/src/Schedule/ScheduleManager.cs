@@ -415,7 +415,7 @@ namespace Garlatix.AuthoringService.Schedule
                     reservedList.JobList.Add(new ReservedJobTag() {
                         Path = job.FilePath,
                         ReservedDateTime = job.ReservedTime,
-                        DeviceList = sendList.Select(kv => new DeviceSchedulePair() { Address = kv.Key, ScheduleId = kv.Value }).ToList()
+                        DeviceList = sendList?.Select(kv => new DeviceSchedulePair() { Address = kv.Key, ScheduleId = kv.Value }).ToList()
                     });
                 }
             }
@@ -451,7 +451,7 @@ namespace Garlatix.AuthoringService.Schedule
             // 予約リストを無駄に見ないように。
             StopObservingReserveJobs();
 
-            job.GetDevices().ForEach(device =>
+            job.GetDevices()?.ForEach(device =>
             {
                 UpdateDeviceStatusMap(device, job.ReservedTime.Value, JobResult.Cancel, null);
                 // A progress of -1 means no progress value; the same is used for preparing and
@@ -532,12 +532,13 @@ namespace Garlatix.AuthoringService.Schedule
                 SaveJobResult(job, JobResult.DateTimeOver);
                 return;
             }
-            // The job stays reserved even when its device list cannot be read below.
+            // The job stays reserved even when its device list cannot be read below. The timer is
+            // started under the same lock that StopObservingReserveJobs checks the list under.
             lock (_reservedListLock)
             {
                 _reservedJobs.Add(job);
+                StartObservingReservedJobs();
             }
-            StartObservingReservedJobs();
 
             SystemLogManager.WriteDebug("Job Reserved At {0} Of {1}", job.ReservedTime.Value.ToString(), job.FilePath);
 
@@ -678,12 +679,12 @@ namespace Garlatix.AuthoringService.Schedule
             lock (_reservedListLock)
             {
                 isStop = _observerTimer != null && _reservedJobs.Count == 0;
-            }
-            if(isStop)
-            {
-                // The timer is stopped and cleared but not disposed here, unlike in Dispose.
-                _observerTimer.Stop();
-                _observerTimer = null;
+                if(isStop)
+                {
+                    // The timer is stopped and cleared but not disposed here, unlike in Dispose.
+                    _observerTimer.Stop();
+                    _observerTimer = null;
+                }
             }
         }
 
@@ -716,7 +717,8 @@ namespace Garlatix.AuthoringService.Schedule
 
             foreach (var job in fireJobs)
             {
-                foreach (var device in job.GetDevices())
+                // A job whose device list cannot be read has no device to update; AddInJobQueue skips it.
+                foreach (var device in job.GetDevices() ?? new List<string>())
                 {
                     UpdateDeviceStatusMap(device, job.ReservedTime.Value, JobResult.TimerFired, null);
                 }
