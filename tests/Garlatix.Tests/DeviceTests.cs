@@ -157,8 +157,17 @@ namespace Garlatix.Tests
             var found = new ConcurrentDictionary<string, NodeInfo>();
             using (var finder = new NodeFinder())
             {
-                finder.NodeFound += node => found[node.IpAddress.ToString()] = node;
+                // The first answer's handler throws: only that answer is lost, so asking again finds it.
+                var failOnce = 1;
+                finder.NodeFound += node =>
+                {
+                    if (Interlocked.Exchange(ref failOnce, 0) == 1)
+                        throw new InvalidOperationException("handler fault");
+                    found[node.IpAddress.ToString()] = node;
+                };
                 Assert.All(DeviceFixture.Addresses, ip => Assert.True(finder.FindNode(ip)));
+                SpinWait.SpinUntil(() => found.Count == 1, 10000);
+                Assert.All(DeviceFixture.Addresses.Where(ip => !found.ContainsKey(ip)), ip => Assert.True(finder.FindNode(ip)));
                 SpinWait.SpinUntil(() => found.Count == 2, 10000);
             }
 

@@ -144,6 +144,12 @@ namespace Garlatix.Renrenia.Snmp
                             throw;
                         }
                     }
+                    catch (Exception ex) when (!(ex is AggregateException))
+                    {
+                        // A datagram that cannot be handled, or a handler that throws, loses only
+                        // that datagram; a failed receive (wrapped by Result) still ends the task.
+                        DebugLog.Output(LogLevel.Error, "ReceiveTask : " + ex.Message);
+                    }
                 }
             }
             catch (Exception ex)
