@@ -69,15 +69,15 @@ namespace AuthoringTool
 		}
 
 		/// <summary>
-		/// This removes entries by list position, not by MonitorIndex. For example, in a 2x2 layout
-		/// only the first 4 entries are kept, whatever their indexes.
+		/// This removes entries by MonitorIndex. For example, in a 2x2 layout only the entries in
+		/// slots 0 to 3 are kept, whatever their place in the list.
 		/// </summary>
 		public static void UpdateLayout(this MultiDisplayGroup group, MultiDisplayLayout layout)
 		{
 			var layoutCount = layout.RowCount * layout.ColumnCount;
 			for (var ix = group.DeviceList.Count - 1; ix >= 0; ix--)
 			{
-				if (ix >= layoutCount)
+				if (group.DeviceList[ix].MonitorIndex >= layoutCount)
 				{
 					group.DeviceList.RemoveAt(ix);
 				}

@@ -393,7 +393,8 @@ namespace AuthoringTool
                 marquee.SetMessageText(coreMessage ?? Properties.Resources.MarqueeDialog_PrepareTransfer);
 
                 // Exceptions from the core action are logged and turned into a generic message.
-                // Exceptions in the check or login steps are not caught here.
+                // Exceptions in the check or login steps fault the task; the continuation shows
+                // the same generic message for them.
                 try
                 {
                     return coreAction.Invoke();
@@ -410,9 +411,10 @@ namespace AuthoringTool
                 owner.Dispatcher.Invoke(() =>
                 {
                     marquee.Close();
-                    if (!string.IsNullOrEmpty(task.Result))
+                    var message = task.IsFaulted ? Properties.Resources.Msg_PrepareTransferError : task.Result;
+                    if (!string.IsNullOrEmpty(message))
                     {
-                        MessageBoxHelper.ShowError(owner, task.Result);
+                        MessageBoxHelper.ShowError(owner, message);
                         transferResult = false;
                     }
                 });

@@ -25,8 +25,7 @@ namespace AuthoringTool.Data
         }
 
         /// <summary>
-        /// Any failure is written to the console and swallowed, so callers get no sign that the
-        /// save did not happen.
+        /// An IO or serialization failure is written to the console and then passed on to the caller.
         /// </summary>
         public void SaveToFile(string filePath)
         {
@@ -55,6 +54,7 @@ namespace AuthoringTool.Data
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
 

@@ -31,7 +31,7 @@ namespace Garlatix
 			return (MemberPathListType) dataGrid.GetValue(IpAddressPathProperty);
         }
 
-        public static void SetMemberPathListType(DataGrid dataGrid, MemberPathListType value)
+        public static void SetIpAddressPath(DataGrid dataGrid, MemberPathListType value)
         {
             dataGrid.SetValue(IpAddressPathProperty, value);
         }
