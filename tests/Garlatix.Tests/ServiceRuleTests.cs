@@ -110,7 +110,8 @@ namespace Garlatix.Tests
                 File.WriteAllText(path, "not a sending list");
                 return path;
             }
-            var time = DateTime.Now.AddSeconds(3);
+            // Far enough ahead that the three requests are all in before it passes.
+            var time = DateTime.Now.AddSeconds(10);
             var later = Unreadable(DateTime.Now.AddHours(1));
             var file = Source("beside.txt", "beside " + Guid.NewGuid());
             var requests = new[] { later, Unreadable(time), Write(Sending.Name(time), ip, new FileTag { SourcePath = file, DestPath = "beside.txt" }) };
@@ -118,9 +119,7 @@ namespace Garlatix.Tests
             using (var events = new EventListener())
             {
                 Assert.All(requests, path => Assert.Equal(Success, Send(CommandId.SendFiles, Sending.Request(1, path)).Result));
-                var (result, list) = Send(CommandId.GetReservedList);
-                Assert.Equal(Success, result);
-                Assert.Contains(XmlHelper.Deserialize<ReservedListXml>(list).JobList, tag => tag.Path == later);
+                Assert.Contains(Sending.Reserved(), tag => tag.Path == later);
                 Assert.Equal(Success, Send(CommandId.CancelReserve, Encoding.UTF8.GetBytes(later)).Result);
 
                 Assert.Equal((int)JobStatus.Completed, Sending.Status(events.WaitFor(EventListener.TransferStatus, Sending.Mac(ip), Sending.Ended, 40000)));
